@@ -1,0 +1,114 @@
+using System;
+using Microsoft.Win32;
+using System.Data;
+
+
+namespace RegistrySounds
+{
+	/// <summary>
+	/// Keeps the default value of each event's ".current" key under HKCU
+	/// AppEvents\Schemes\Apps\.Default in a one-table DataSet.
+	/// </summary>
+	public class RegistryWrapper
+	{
+		private DataSet sounds;
+		private string hivePrefix = "AppEvents\\Schemes\\Apps\\.Default\\";
+		private string hiveSuffix = "\\.current";
+
+		public RegistryWrapper()
+		{
+			sounds = new DataSet();
+		}
+
+		private string getRegKeyPath(string s)
+		{
+			return hivePrefix + s + hiveSuffix;
+		}
+
+		public void GetSystemSound()
+		{
+			string[] keyList = Registry.CurrentUser.OpenSubKey(hivePrefix).GetSubKeyNames();
+
+			// Drops earlier tables so Tables[0] is always the list just read.
+			sounds.Tables.Clear();
+
+			DataTable newTable = new DataTable("soundtable");
+			newTable.Columns.Add(new DataColumn("soundregpath"));
+			newTable.Columns.Add(new DataColumn("soundfilepath"));
+
+			sounds.Tables.Add(newTable);
+
+			foreach (string soundType in keyList)
+			{
+				// Events with no ".current" key make this line throw and are skipped.
+				try
+				{
+					newTable.Rows.Add(new object[2] { soundType, (string)Registry.CurrentUser.OpenSubKey(getRegKeyPath(soundType)).GetValue("") });
+				}
+				catch
+				{
+				}
+			}
+		}
+
+		public void SaveSystemSound(string savePath)
+		{
+			sounds.WriteXml(savePath);
+		}
+
+		public void LoadSystemSound(string savePath)
+		{
+			sounds.ReadXml(savePath);
+		}
+
+		/// <summary>
+		/// Needs GetSystemSound or LoadSystemSound first, or Tables[0] throws. Rows that fail are
+		/// skipped.
+		/// </summary>
+		public void SetSystemSound()
+		{
+			int rowCount = sounds.Tables[0].Rows.Count;
+			for (int i = 0; i < rowCount; i++)
+			{
+				try
+				{
+					DataRow currentRow = sounds.Tables[0].Rows[i];
+					string currentRegPath = currentRow[0].ToString();
+					string currentFilePath = currentRow[1].ToString();
+
+					RegistryKey keyToMod = Registry.CurrentUser.OpenSubKey(getRegKeyPath(currentRegPath), true);
+					keyToMod.SetValue("", currentFilePath, RegistryValueKind.String);
+				}
+				catch
+				{
+				}
+			}
+		}
+
+		public void MuteSystemSound()
+		{
+			int rowCount = sounds.Tables[0].Rows.Count;
+			for (int i = 0; i < rowCount; i++)
+			{
+				try
+				{
+					DataRow currentRow = sounds.Tables[0].Rows[i];
+					string currentRegPath = currentRow[0].ToString();
+					string currentFilePath = currentRow[1].ToString();
+
+					RegistryKey keyToMod = Registry.CurrentUser.OpenSubKey(getRegKeyPath(currentRegPath), true);
+					// An empty path silences the event; the stored paths stay in the DataSet for
+					// SetSystemSound.
+					keyToMod.SetValue("", "", RegistryValueKind.String);
+				}
+				catch
+				{
+				}
+			}
+		}
+
+		public void RestoreSystemSound(string savePath)
+		{
+		}
+	}
+}
