@@ -109,6 +109,8 @@ namespace RegistrySounds
 
 		public void RestoreSystemSound(string savePath)
 		{
+			LoadSystemSound(savePath);
+			SetSystemSound();
 		}
 	}
 }

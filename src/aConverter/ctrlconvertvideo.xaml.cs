@@ -13,7 +13,6 @@ using System.Windows.Shapes;
 using Microsoft.Win32;
 using HDX4MediaConverter2;
 using HDX4MediaPlayer2;
-using HDX4VideoSites;
 using System.IO;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
