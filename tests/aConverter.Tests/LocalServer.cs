@@ -4,6 +4,9 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
+// The default web proxy belongs to the whole process: tests that set it must not run together.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace aConverter.Tests
 {
     /// <summary>
