@@ -87,7 +87,7 @@ namespace Freedb2
         // links (img, media:content, media:thumbnail) are the pictures found.
         public string CoverSearchAddress = "http://covers.example/search?q=";
         // How far width/height may be from the asked aspect ratio.
-        public double AspectRatioTolerance = 0.1;
+        private const double AspectRatioTolerance = 0.1;
 
         private Site m_defaultSite;
 
