@@ -78,6 +78,28 @@ namespace Ralbevel.Common
         }
         #endregion
 
+        #region Properties
+        public string Company
+        {
+            get { return company; }
+        }
+
+        public string Title
+        {
+            get { return title; }
+        }
+
+        public string RegistryPath
+        {
+            get { return registryPath; }
+        }
+
+        public string InstallerVersion
+        {
+            get { return installerVersion; }
+        }
+        #endregion
+
         #region Folders and Paths
         public string GetUserProgramDataFolder(string subfolder = null, bool create = false)
         {

@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace aConverter
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Xml;
+using Xunit;
+
+namespace aConverter.Tests
+{
+    public class ConfigurationTests
+    {
+        // Every "/aConverter/..." path written anywhere in src, so a path added later is checked too.
+        [Fact]
+        public void AConverterXmlHoldsEveryTextPathTheCodeReads()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(root, "src", "aConverter")))
+                root = Path.GetDirectoryName(root.TrimEnd(Path.DirectorySeparatorChar));
+            XmlDocument doc = new XmlDocument();
+            doc.Load(Path.Combine(root, "src", "aConverter", "aConverter.xml"));
+
+            List<string> paths = new List<string>();
+            foreach (string file in Directory.GetFiles(Path.Combine(root, "src"), "*.cs", SearchOption.AllDirectories))
+                foreach (Match m in Regex.Matches(File.ReadAllText(file), "\"(/aConverter/[^\"]+)\""))
+                    paths.Add(m.Groups[1].Value);
+
+            Assert.Contains("/aConverter/Messages/@TXT_NO_ENTRYS", paths);
+            List<string> missing = paths.FindAll(p => doc.SelectSingleNode(p) == null || doc.SelectSingleNode(p).Value.Length == 0);
+            Assert.Empty(missing);
+        }
+    }
+}
