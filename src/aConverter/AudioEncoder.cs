@@ -22,6 +22,7 @@ namespace aConverter
         public bool bErrorConvert = false;
         public string sCurrentInputFile;
         public int iCurrentConvertIndex;
+        private string sCurrentOutputFile;
 
         [DllImport("ole32.dll",
             EntryPoint = "CoGetClassObject",
@@ -100,6 +101,25 @@ namespace aConverter
             InitializeAudioEncoder();
         }
 
+        /// <summary>
+        /// Creates the converter as BatchEncoder does; if that fails, oAudioEncoder stays null and
+        /// the try blocks around AddJob, EncRun and EncStop swallow the exceptions.
+        /// </summary>
+        private void InitializeAudioEncoder()
+        {
+            try
+            {
+                oAudioEncoder = new HDX4MediaConverter2.CHDX4MediaConverterImpl();
+                oAudioEncoder.OnEncStart += OnAudioEncoderStart;
+                oAudioEncoder.OnEncProgress += OnAudioEncoderProgress;
+                oAudioEncoder.OnEncStop += OnAudioEncoderStop;
+                oAudioEncoder.OnEncError += OnAudioEncoderError;
+            }
+            catch
+            {
+            }
+        }
+
         public void AddAudioFile(ctrlConvertAudio ctrl, string inputfile, string filename, string outputpath, string fileextension, 
             string profilestring, string metatitle, string metaartist, string metaalbum, string metacomment)
         {
@@ -174,6 +194,7 @@ namespace aConverter
                 ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).AddMetaInfo("comment", metacomment);
             
             ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).AddAudioStream(0, 0);
+            this.sCurrentOutputFile = sPath;
 
             // If AddJob throws, the file is silently not queued.
             try
@@ -238,6 +259,7 @@ namespace aConverter
             {
                 ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).AddSubpictureStream(subpicIndex, 0);
             }
+            this.sCurrentOutputFile = sPath;
 
             try
             {
@@ -280,10 +302,23 @@ namespace aConverter
 
         public void OnAudioEncoderError(int hrCode, string strDescription)
         {
+            this.bErrorConvert = true;
         }
 
         public void OnAudioEncoderStart()
         {
+            OnAudioEncoderProgress(0);
+        }
+
+        // The converter reports from its own thread; the control is called on its Dispatcher.
+        private void OnAudioEncoderProgress(int iProgressValue)
+        {
+            mainWindow.Dispatcher.BeginInvoke(new Action(delegate { mainWindow.OnConvertProgress(iProgressValue, sCurrentOutputFile); }));
+        }
+
+        private void OnAudioEncoderStop()
+        {
+            mainWindow.Dispatcher.BeginInvoke(new Action(mainWindow.OnConvertStop));
         }
     }
 }

@@ -22,6 +22,7 @@ namespace aConverter
         public bool bErrorConvert;
         public string sCurrentInputFile;
         public int iCurrentConvertIndex;
+        string sCurrentOutputFile;
 
         public BatchEncoder()
         {
@@ -58,6 +59,7 @@ namespace aConverter
             job.CreateFileJob(outputfile, inputfile, st, spt);
             job.AddVideoStream(0, 0);
             job.AddAudioStream(0, 0);
+            this.sCurrentOutputFile = outputfile;
             // If AddJob throws, the job is dropped without notice.
             try
             {
@@ -100,6 +102,7 @@ namespace aConverter
                 job.AddAudioStream(langIndex, 0);
             if(subpicIndex >= 0)
                 job.AddSubpictureStream(subpicIndex, 0);
+            this.sCurrentOutputFile = outputfile;
             try
             {
                 this.oBatchEncoder.AddJob(job);
@@ -137,11 +140,24 @@ namespace aConverter
         }
         public void OnBatchEncoderError(int hrCode, string strDescription)
         {
+            this.bErrorConvert = true;
         }
 
         public void OnBatchEncoderStart()
         {
+            OnBatchEncoderProgress(0);
          }
+
+        // The converter reports from its own thread; the control is called on its Dispatcher.
+        void OnBatchEncoderProgress(int iProgressValue)
+        {
+            mainWindow.Dispatcher.BeginInvoke(new Action<Action>(InvokeMethod), new Action(delegate { mainWindow.OnConvertProgress(iProgressValue, sCurrentOutputFile); }));
+        }
+
+        void OnBatchEncoderStop()
+        {
+            mainWindow.Dispatcher.BeginInvoke(new Action<Action>(InvokeMethod), new Action(mainWindow.OnConvertStop));
+        }
 
         void InvokeMethod(Action method)
         {
@@ -154,6 +170,10 @@ namespace aConverter
             try
             {
                 oBatchEncoder = new HDX4MediaConverter2.CHDX4MediaConverterImpl();
+                oBatchEncoder.OnEncStart += OnBatchEncoderStart;
+                oBatchEncoder.OnEncProgress += OnBatchEncoderProgress;
+                oBatchEncoder.OnEncStop += OnBatchEncoderStop;
+                oBatchEncoder.OnEncError += OnBatchEncoderError;
             }
             catch (Exception e)
             {
