@@ -1742,6 +1742,23 @@ namespace aConverter
         }
 
         /// <summary>
+        /// Creates the player unless one is open. The hosted child window is made once and kept in
+        /// gridPlayer; ClosePlayerWindow only releases the player and hides the grid.
+        /// </summary>
+        private void CreatePlayerWindow()
+        {
+            if (oPlayer != null) return;
+            gridPlayer.Visibility = Visibility.Visible;
+            if (hostplayer == null)
+            {
+                hostplayer = new WPF_Hosting_Win32_Control.ControlHost();
+                gridPlayer.Children.Add(hostplayer);
+            }
+            oPlayer = new HDX4MediaPlayer2Impl();
+            oPlayer.SetVideoWindow(hostplayer.Handle.ToInt32());
+        }
+
+        /// <summary>
         /// Closing also releases the reference, so the next PlayerPlay builds a new player window.
         /// </summary>
         private void ClosePlayerWindow()
