@@ -29,9 +29,6 @@ namespace AudioFileListData
         private string album;
         private string comment;
 
-        private double cutStartPosition;
-        private double cutStopPosition;
-
         private double progressvalue;
 
         private string coverlink;
@@ -138,18 +135,6 @@ namespace AudioFileListData
                 isconverted = value;
                 OnPropertyChanged("IsConverted");
             }
-        }
-
-        public double dCutStartPosition
-        {
-            get { return cutStartPosition; }
-            set { cutStartPosition = value; }
-        }
-
-        public double dCutStopPosition
-        {
-            get { return cutStopPosition; }
-            set { cutStopPosition = value; }
         }
 
         public string MetaTitle

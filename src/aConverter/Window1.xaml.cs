@@ -71,7 +71,10 @@ namespace aConverter
             ucSettings.CloseControl();
         }
 
-        private string GetXmlText(string sXPath)
+        /// <summary>
+        /// Reads a text attribute of aConverter.xml beside the program.
+        /// </summary>
+        public string GetXmlText(string sXPath)
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(AppDomain.CurrentDomain.BaseDirectory + "aConverter.xml");

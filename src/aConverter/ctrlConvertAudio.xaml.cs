@@ -1,12 +1,12 @@
 using System;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Win32;
 using AudioFileListData;
+using Ralbevel.Common;
 
 namespace aConverter
 {
@@ -56,12 +56,10 @@ namespace aConverter
 			TextboxConvertPath.Text = stdUserFolder;
 			btnTargetPath.ToolTip = stdUserFolder;
 
-			String mAppName = ((AssemblyTitleAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute))).Title;
-			String mCompany = ((AssemblyCompanyAttribute)Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyCompanyAttribute))).Company;
-			stdProfilePath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\" + mCompany + @"\" + mAppName + @"\Profiles\";
+			stdProfilePath = AppHelper.Instance.GetUserProgramDataFolder(@"Profiles\");
 			if (!Directory.Exists(stdProfilePath))
 			{
-				stdProfilePath = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\" + mainWindow.g_sAppCompany + @"\" + mAppName + @"\Profiles\";
+				stdProfilePath = AppHelper.Instance.GetCommonProgramDataFolder(@"Profiles\");
 			}
 		}
 
@@ -124,16 +122,6 @@ namespace aConverter
 			myKey.SetValue("Format", comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
 			myKey.SetValue("Quality", comboAudioBitrate.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
 			myKey.SetValue("Path", TextboxConvertPath.Text);
-		}
-
-		/// <summary>
-		/// Reads a text attribute of aConverter.xml beside the program.
-		/// </summary>
-		private String GetText(String sXPath)
-		{
-			System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
-			xmlDoc.Load(AppDomain.CurrentDomain.BaseDirectory + "aConverter.xml");
-			return xmlDoc.DocumentElement.SelectSingleNode(sXPath).Value;
 		}
 
 		#region "Sync Profile..."
@@ -250,14 +238,14 @@ namespace aConverter
 				String[] stdTracks = Directory.GetFiles(stdCDPath, "Track*.cda");
 				if (stdTracks.Length <= 0)
 				{
-					wndMessage dlgmsg = new wndMessage(GetText("/aConverter/Messages/@TXT_NO_DISC"));
+					wndMessage dlgmsg = new wndMessage(mainWindow.GetXmlText("/aConverter/Messages/@TXT_NO_DISC"));
 					dlgmsg.ShowDialog();
 					return;
 				}
 				// Track01 ... TrackNN in name order, so a row's counter is its zero-based track index.
 				Array.Sort(stdTracks);
 
-				wndMessage dlgmsg2 = new wndMessage(GetText("/aConverter/Messages/@TXT_LOADING_DISC"));
+				wndMessage dlgmsg2 = new wndMessage(mainWindow.GetXmlText("/aConverter/Messages/@TXT_LOADING_DISC"));
 				dlgmsg2.HideButtons();
 				dlgmsg2.Show();
 				freedb.retrieveFreedbInfo(stdCDPath);
@@ -352,9 +340,9 @@ namespace aConverter
 			{
 				if (ai.IsSelected) iSelectedAll++;
 			}
-			if (!Directory.Exists(TextboxConvertPath.Text)) stdEntryText = GetText("/aConverter/Messages/@TXT_INVALID_PATH");
-			else if (AudioItems.Count <= 0) stdEntryText = GetText("/aConverter/Messages/@TXT_NO_ENTRYS");
-			else if (iSelectedAll <= 0) stdEntryText = GetText("/aConverter/Messages/@TXT_NO_ENTRYS_SEL");
+			if (!Directory.Exists(TextboxConvertPath.Text)) stdEntryText = mainWindow.GetXmlText("/aConverter/Messages/@TXT_INVALID_PATH");
+			else if (AudioItems.Count <= 0) stdEntryText = mainWindow.GetXmlText("/aConverter/Messages/@TXT_NO_ENTRYS");
+			else if (iSelectedAll <= 0) stdEntryText = mainWindow.GetXmlText("/aConverter/Messages/@TXT_NO_ENTRYS_SEL");
 			if (stdEntryText != null)
 			{
 				wndMessage dlgmsg = new wndMessage(stdEntryText);
@@ -369,7 +357,7 @@ namespace aConverter
 			txtConvertAll.Text = "0%";
 			progConvertCur.Value = 0;
 			progConvertAll.Value = 0;
-			txtConvertStatus.Text = GetText("/aConverter/Convert/Progress/@TXT_INFO_WORKING");
+			txtConvertStatus.Text = mainWindow.GetXmlText("/aConverter/Convert/Progress/@TXT_INFO_WORKING");
 
 			iSelectedCur = 0;
 			iCurConvertIndex = 0;
@@ -415,7 +403,7 @@ namespace aConverter
 			progConvertCur.Value = 0;
 			progConvertAll.Value = 0;
 
-			txtConvertStatus.Text = GetText("/aConverter/Convert/Progress/@TXT_INFO_DONE");
+			txtConvertStatus.Text = mainWindow.GetXmlText("/aConverter/Convert/Progress/@TXT_INFO_DONE");
 			txtConvertFile.Text = "";
 			txtConvertFormat.Text = "";
 			txtConvertAll.Text = "100%";
