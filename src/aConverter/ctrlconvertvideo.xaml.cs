@@ -1511,6 +1511,7 @@ namespace aConverter
                 VideoFileListData.VideoFileListItem vi = (listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListData.VideoFileListItem>)[iSelectedIndex];
                 mainWindow.playerInfoTitle.Text = vi.FileName;
                 mainWindow.playerInfoDuration.Text = vi.FileDuration;
+                PlayerSetRange(vi.FileDuration);
 
 
                 try
@@ -1536,6 +1537,7 @@ namespace aConverter
                 VideoDVDListData.VideoDVDListItem vi = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iSelectedIndex];
                 mainWindow.playerInfoTitle.Text = vi.FileName;
                 mainWindow.playerInfoDuration.Text = vi.FileDuration;
+                PlayerSetRange((vi.lStartTime + vi.lDuration) / 10000000);
 
                 try
                 {
@@ -1606,6 +1608,7 @@ namespace aConverter
                 VideoFileListData.VideoFileListItem vi = (listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListData.VideoFileListItem>)[iSelectedIndex];
                 mainWindow.playerInfoTitle.Text = vi.FileName;
                 mainWindow.playerInfoDuration.Text = vi.FileDuration;
+                PlayerSetRange(vi.FileDuration);
                 try
                 {
                     oPlayer.Open(vi.FileLink);
@@ -1640,6 +1643,7 @@ namespace aConverter
                 VideoDVDListData.VideoDVDListItem vi = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iSelectedIndex];
                 mainWindow.playerInfoTitle.Text = vi.FileName;
                 mainWindow.playerInfoDuration.Text = vi.FileDuration;
+                PlayerSetRange((vi.lStartTime + vi.lDuration) / 10000000);
                 try
                 {
                     String stdSourcePath = vi.FileLink;
@@ -1684,6 +1688,7 @@ namespace aConverter
                 VideoFileListData.VideoFileListItem vi = (listViewVideoFiles.ItemsSource as ObservableCollection<VideoFileListData.VideoFileListItem>)[iSelectedIndex];
                 mainWindow.playerInfoTitle.Text = vi.FileName;
                 mainWindow.playerInfoDuration.Text = vi.FileDuration;
+                PlayerSetRange(vi.FileDuration);
                 try
                 {
                     oPlayer.Open(vi.FileLink);
@@ -1718,6 +1723,7 @@ namespace aConverter
                 VideoDVDListData.VideoDVDListItem vi = (listViewVideoDVD.ItemsSource as ObservableCollection<VideoDVDListData.VideoDVDListItem>)[iSelectedIndex];
                 mainWindow.playerInfoTitle.Text = vi.FileName;
                 mainWindow.playerInfoDuration.Text = vi.FileDuration;
+                PlayerSetRange((vi.lStartTime + vi.lDuration) / 10000000);
                 try
                 {
                     String stdSourcePath = vi.FileLink;
@@ -1756,6 +1762,23 @@ namespace aConverter
             }
             oPlayer = new HDX4MediaPlayer2Impl();
             oPlayer.SetVideoWindow(hostplayer.Handle.ToInt32());
+            PlayerSetVolume();
+        }
+
+        /// <summary>
+        /// Gives both position sliders the played row's end in seconds. A file row's duration is
+        /// "hh:mm:ss" as MediaReveal writes it; an empty one leaves the range as it is.
+        /// </summary>
+        private void PlayerSetRange(String sDuration)
+        {
+            String[] sParts = sDuration.Split(':');
+            if (sParts.Length == 3) PlayerSetRange(Int32.Parse(sParts[0]) * 3600 + Int32.Parse(sParts[1]) * 60 + Int32.Parse(sParts[2]));
+        }
+
+        private void PlayerSetRange(double dEnd)
+        {
+            sliderCutPlayer.Maximum = dEnd;
+            mainWindow.playerPosSlider.Maximum = dEnd;
         }
 
         /// <summary>
