@@ -19,7 +19,7 @@ namespace AudioFileListData
         private string bitrate;
         private string channels;
         private string samplerate;
-        private string drm;
+        private string drm = "-";
 
         private bool isselected;
         private bool isconverted;

@@ -42,13 +42,14 @@ namespace aConverter
 		public String sMetaComment;
 
 		/// <summary>
-		/// A file TagLib cannot read leaves every field empty. The frame rate is known for MPEG
-		/// video only; the bitrate is the audio bitrate, or the whole file's for video files.
+		/// A file TagLib cannot read leaves every field empty and the tags null, as TagLib gives
+		/// them for a file without tags. The frame rate is known for MPEG video only; the bitrate
+		/// is the audio bitrate, or the whole file's for video files.
 		/// </summary>
 		public void AnalyzeFile(String file)
 		{
 			sFileDuration = sScreenSize = sFramerate = sFileBitrate = sSamplerate = sChannels = "";
-			sMetaTitle = sMetaArtist = sMetaAlbum = sMetaComment = "";
+			sMetaTitle = sMetaArtist = sMetaAlbum = sMetaComment = null;
 			try
 			{
 				using (TagLib.File media = TagLib.File.Create(file))

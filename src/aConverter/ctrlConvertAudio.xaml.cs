@@ -238,14 +238,14 @@ namespace aConverter
 				String[] stdTracks = Directory.GetFiles(stdCDPath, "Track*.cda");
 				if (stdTracks.Length <= 0)
 				{
-					wndMessage dlgmsg = new wndMessage(mainWindow.GetXmlText("/aConverter/Messages/@TXT_NO_DISC"));
+					wndMessage dlgmsg = new wndMessage(mainWindow.GetXmlText("/aConverter/Messages/@TXT_NO_AUDIOCD"));
 					dlgmsg.ShowDialog();
 					return;
 				}
 				// Track01 ... TrackNN in name order, so a row's counter is its zero-based track index.
 				Array.Sort(stdTracks);
 
-				wndMessage dlgmsg2 = new wndMessage(mainWindow.GetXmlText("/aConverter/Messages/@TXT_LOADING_DISC"));
+				wndMessage dlgmsg2 = new wndMessage(mainWindow.GetXmlText("/aConverter/Messages/@TXT_LOADING_AUDIOCD"));
 				dlgmsg2.HideButtons();
 				dlgmsg2.Show();
 				freedb.retrieveFreedbInfo(stdCDPath);

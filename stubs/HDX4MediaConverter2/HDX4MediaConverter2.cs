@@ -149,17 +149,18 @@ namespace HDX4MediaConverter2
         }
 
         /// <summary>
-        /// A file source (a file job or an audio CD track file) is copied byte for byte, in 100
-        /// steps; a DVD folder gives an empty file. A missing source is reported as an error.
+        /// The source (a file job's file, an audio CD track file, or the VIDEO_TS.IFO file that a
+        /// DVD job names) is copied byte for byte, in 100 steps. A missing source is reported as an
+        /// error.
         /// </summary>
         private void Convert(CHDX4MediaConverterJobImplClass job)
         {
             Raise(OnEncStart);
             try
             {
-                if (!File.Exists(job.sSource) && !Directory.Exists(job.sSource))
+                if (!File.Exists(job.sSource))
                     throw new FileNotFoundException("Source not found: " + job.sSource, job.sSource);
-                byte[] data = File.Exists(job.sSource) ? File.ReadAllBytes(job.sSource) : new byte[0];
+                byte[] data = File.ReadAllBytes(job.sSource);
                 using (FileStream output = new FileStream(job.sOutFile, FileMode.Create, FileAccess.Write, FileShare.Read))
                 {
                     for (int i = 1; i <= 100 && !bStop; i++)

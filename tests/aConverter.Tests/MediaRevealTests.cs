@@ -55,7 +55,7 @@ namespace aConverter.Tests
             MediaReveal media = new MediaReveal();
             media.AnalyzeFile(file);
             Assert.Equal("", media.sFileDuration);
-            Assert.Equal("", media.sMetaTitle);
+            Assert.Null(media.sMetaTitle);
         }
 
         [Fact]
