@@ -55,6 +55,24 @@ namespace aConverter.Tests
             Assert.Throws<FormatException>(() => new AudioEncoder().AddAudioFile(null, dir + "TrackAB.cda", "TrackAB", dir, "mp3", "<profile/>", null, null, null, null));
         }
 
+        // The converter's error event reaches each encoder, as the audio tab reads it.
+        [Fact]
+        public void EncodersFlagAMissingSourceAsAnError()
+        {
+            BatchEncoder video = new BatchEncoder();
+            video.AddVideoFile(null, dir + "missing.avi", "clip", dir, "mp4", "<profile/>", 0.0, 0.0);
+            video.Run();
+            AudioEncoder audio = new AudioEncoder();
+            audio.AddAudioFile(null, dir + "missing.wav", "song", dir, "mp3", "<profile/>", null, null, null, null);
+            audio.Run();
+
+            for (int i = 0; i < 500 && !(video.bErrorConvert && audio.bErrorConvert); i++)
+                Thread.Sleep(10);
+            Assert.True(video.bErrorConvert);
+            Assert.True(audio.bErrorConvert);
+            Assert.Empty(Directory.GetFiles(dir));
+        }
+
         // The converter writes on its own thread; the file is read once it is complete and closed.
         static byte[] WaitForFile(string path, long length)
         {

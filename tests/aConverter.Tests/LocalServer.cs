@@ -18,6 +18,8 @@ namespace aConverter.Tests
         readonly HttpListener listener = new HttpListener();
         readonly IWebProxy oldProxy = WebRequest.DefaultWebProxy;
         public readonly string Address;
+        // When set, sent as Set-Cookie with every response.
+        public string Cookie;
 
         public LocalServer(Func<HttpListenerRequest, string> handler)
         {
@@ -37,6 +39,8 @@ namespace aConverter.Tests
                     {
                         HttpListenerContext c = listener.GetContext();
                         string body = handler(c.Request);
+                        if (Cookie != null)
+                            c.Response.AppendHeader("Set-Cookie", Cookie);
                         if (body == null)
                             c.Response.StatusCode = 404;
                         else

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using VideoSites;
 using Xunit;
 
@@ -36,6 +38,32 @@ namespace aConverter.Tests
             Assert.Equal(CFlvFinder.QueryResult.OK, Resolve(finder, "http://www.portal.example/watch/1"));
             Assert.Equal("http://media.portal.example/v/1.mp4?key=7", finder.sFLVVideoUrl);
             Assert.Equal(".mp4", finder.FileExtension);
+        }
+
+        // As the download tab joins them: the finder resolves the page, then HttpWebClient fetches
+        // the file with the finder's cookies.
+        [Fact]
+        public void DownloadSendsThePageCookieWithTheFileRequest()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".flv");
+            string cookieSeen = null;
+            CFlvFinder finder = new CFlvFinder();
+            finder.Init("Company", "aConverter");
+            using (LocalServer server = new LocalServer(r =>
+            {
+                if (r.Url.AbsolutePath == "/v/1.flv") cookieSeen = r.Headers["Cookie"];
+                return r.Url.AbsolutePath == "/v/1.flv" ? "FLV data" : Page;
+            }))
+            {
+                server.Cookie = "session=42; domain=.portal.example; path=/";
+                Assert.Equal(CFlvFinder.QueryResult.OK, finder.GetVideoUrl("http://www.portal.example/watch/1"));
+                HttpWebClient client = new HttpWebClient();
+                client.Cookies = finder.g_cookies;
+                client.DownloadFile(finder.sFLVVideoUrl, file);
+            }
+            Assert.Equal("FLV data", File.ReadAllText(file));
+            File.Delete(file);
+            Assert.Equal("session=42", cookieSeen);
         }
 
         [Fact]
