@@ -30,9 +30,8 @@ namespace DownloadData
         }
         public override string ToString()
         {
-            // Throws NullReferenceException after the parameterless constructor until FileName is
-            // set.
-            return filename.ToString();
+            // Null after the parameterless constructor until FileName is set.
+            return filename;
         }
 
 

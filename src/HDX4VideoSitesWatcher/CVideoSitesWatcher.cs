@@ -56,10 +56,11 @@ namespace HDX4VideoSitesWatcher
 		{
             urlXML = "http://www.videosites-host.example/videosites.xml";
 		    // The list is cached under ApplicationData\<manufacturer>\<app>. DownloadFile does not
-		    // create that folder.
+		    // create that folder, so it is made first.
 		    dlPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + @"\" + sAppManufacturer + @"\" + sAppName + @"\HDX4VideoSites.xml";
 		    try
 		    {
+		        System.IO.Directory.CreateDirectory(dlPath.Remove(dlPath.LastIndexOf(@"\")));
 		        // A failed download is swallowed. The parse below still reads whatever copy an
 		        // earlier run left at dlPath, if one exists.
 		        this.dlClient.DownloadFile(new Uri(urlXML), dlPath);
@@ -68,13 +69,14 @@ namespace HDX4VideoSitesWatcher
 		    {
 		    }
 		    // An exception anywhere in the read stops the loop. Portals already applied keep their
-		    // new values and the rest keep their previous ones.
+		    // new values and the rest keep their previous ones; the file is closed either way.
+		    System.Xml.XmlTextReader reader = null;
 		    try
 			{
 				System.IO.FileInfo fi = new System.IO.FileInfo(dlPath);
 				if (fi.Exists)
 				{
-					System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(dlPath);
+					reader = new System.Xml.XmlTextReader(dlPath);
 					// No resolver and ignored DTDs keep the downloaded file from making the reader
 					// fetch external resources or expand a DTD.
 					reader.XmlResolver = null;
@@ -212,6 +214,8 @@ namespace HDX4VideoSitesWatcher
 			}
 			catch 
 			{	
+				if (reader != null)
+					reader.Close();
 			}
 		}
 
@@ -221,12 +225,13 @@ namespace HDX4VideoSitesWatcher
 		/// </summary>
 		private void DownloadFileCompletedCallback(object sender, System.ComponentModel.AsyncCompletedEventArgs e)
 		{
+			System.Xml.XmlTextReader reader = null;
 			try
 			{
 				System.IO.FileInfo fi = new System.IO.FileInfo(dlPath);
 				if (fi.Exists)
 				{
-					System.Xml.XmlTextReader reader = new System.Xml.XmlTextReader(dlPath);
+					reader = new System.Xml.XmlTextReader(dlPath);
 					reader.XmlResolver = null;
 					reader.DtdProcessing = System.Xml.DtdProcessing.Ignore;
 					string name = "";
@@ -325,6 +330,8 @@ namespace HDX4VideoSitesWatcher
 			}
 			catch 
 			{	
+				if (reader != null)
+					reader.Close();
 			}	
 		}
 		

@@ -27,7 +27,9 @@ namespace RegistrySounds
 
 		public void GetSystemSound()
 		{
-			string[] keyList = Registry.CurrentUser.OpenSubKey(hivePrefix).GetSubKeyNames();
+			string[] keyList;
+			using (RegistryKey events = Registry.CurrentUser.OpenSubKey(hivePrefix))
+				keyList = events.GetSubKeyNames();
 
 			// Drops earlier tables so Tables[0] is always the list just read.
 			sounds.Tables.Clear();
@@ -43,7 +45,8 @@ namespace RegistrySounds
 				// Events with no ".current" key make this line throw and are skipped.
 				try
 				{
-					newTable.Rows.Add(new object[2] { soundType, (string)Registry.CurrentUser.OpenSubKey(getRegKeyPath(soundType)).GetValue("") });
+					using (RegistryKey current = Registry.CurrentUser.OpenSubKey(getRegKeyPath(soundType)))
+						newTable.Rows.Add(new object[2] { soundType, (string)current.GetValue("") });
 				}
 				catch
 				{
@@ -76,8 +79,8 @@ namespace RegistrySounds
 					string currentRegPath = currentRow[0].ToString();
 					string currentFilePath = currentRow[1].ToString();
 
-					RegistryKey keyToMod = Registry.CurrentUser.OpenSubKey(getRegKeyPath(currentRegPath), true);
-					keyToMod.SetValue("", currentFilePath, RegistryValueKind.String);
+					using (RegistryKey keyToMod = Registry.CurrentUser.OpenSubKey(getRegKeyPath(currentRegPath), true))
+						keyToMod.SetValue("", currentFilePath, RegistryValueKind.String);
 				}
 				catch
 				{
@@ -96,10 +99,10 @@ namespace RegistrySounds
 					string currentRegPath = currentRow[0].ToString();
 					string currentFilePath = currentRow[1].ToString();
 
-					RegistryKey keyToMod = Registry.CurrentUser.OpenSubKey(getRegKeyPath(currentRegPath), true);
 					// An empty path silences the event; the stored paths stay in the DataSet for
 					// SetSystemSound.
-					keyToMod.SetValue("", "", RegistryValueKind.String);
+					using (RegistryKey keyToMod = Registry.CurrentUser.OpenSubKey(getRegKeyPath(currentRegPath), true))
+						keyToMod.SetValue("", "", RegistryValueKind.String);
 				}
 				catch
 				{

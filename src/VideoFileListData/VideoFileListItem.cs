@@ -56,7 +56,7 @@ namespace VideoFileListData
         // makes a string from the object
         public override string ToString()
         {
-            return filename.ToString();
+            return filename;
         }
 
         #endregion

@@ -55,21 +55,21 @@ namespace aConverter
             string keyAConverter = mainWindow.g_sAppRegKey + "\\Search";
             try
             {
-                RegistryKey rkRead = Registry.CurrentUser.OpenSubKey(keyAConverter);
-                ComboBoxSearchCount.SelectedIndex = (int)rkRead.GetValue("Count");
+                using (RegistryKey rkRead = Registry.CurrentUser.OpenSubKey(keyAConverter))
+                    ComboBoxSearchCount.SelectedIndex = (int)rkRead.GetValue("Count");
             }
             catch
             {
-                RegistryKey rkWrite = Registry.CurrentUser.CreateSubKey(keyAConverter);
-                rkWrite.SetValue("Count", ComboBoxSearchCount.SelectedIndex, RegistryValueKind.DWord);
+                using (RegistryKey rkWrite = Registry.CurrentUser.CreateSubKey(keyAConverter))
+                    rkWrite.SetValue("Count", ComboBoxSearchCount.SelectedIndex, RegistryValueKind.DWord);
             }
         }
 
         public void CloseControl()
         {
             string keyAConverter = mainWindow.g_sAppRegKey + "\\Search";
-            RegistryKey rkWrite = Registry.CurrentUser.CreateSubKey(keyAConverter);
-            rkWrite.SetValue("Count", ComboBoxSearchCount.SelectedIndex, RegistryValueKind.DWord);
+            using (RegistryKey rkWrite = Registry.CurrentUser.CreateSubKey(keyAConverter))
+                rkWrite.SetValue("Count", ComboBoxSearchCount.SelectedIndex, RegistryValueKind.DWord);
         }
 
         private void txtSearchString_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
@@ -665,6 +665,9 @@ namespace aConverter
                 return;
             }
 
+            // A player still open is closed before the next one is made.
+            if (browser != null)
+                btnCloseWebPlayer_Click(null, null);
             browser = new System.Windows.Forms.WebBrowser();
 
             string sFileLink = null;
@@ -677,7 +680,7 @@ namespace aConverter
                 sEmbeddedPlayer = (SearchResultList.Items[SearchResultList.SelectedIndex] as ThumbContainer.UserControl1).EmbeddedLink;
                 sMovieLabel = (SearchResultList.Items[SearchResultList.SelectedIndex] as ThumbContainer.UserControl1).MovieLabel.Text;
             }
-            catch { return; }
+            catch { browser.Dispose(); return; }
 
             sCurPlayerUrl = sFileLink;
 

@@ -251,35 +251,41 @@ namespace aConverter
 			String sRegLink = mainWindow.g_sAppRegKey + "\\Video";
 			try
 			{
-				RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey( sRegLink );
-				comboFormat.SelectedIndex = (int)myKey.GetValue("Format");
-                // Keeps a stored -1 from leaving the format box with nothing selected.
-                comboFormat.SelectedIndex = Math.Max(0, comboFormat.SelectedIndex);
-				// Setting the slider fires its change handler, which syncs again. The explicit
-				// call below covers an unchanged value.
-				qualitySlider.Value = (int)myKey.GetValue("Quality");
-				this.SyncVideoProfile();
+				using (RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey( sRegLink ))
+				{
+					comboFormat.SelectedIndex = (int)myKey.GetValue("Format");
+					// Keeps a stored -1 from leaving the format box with nothing selected.
+					comboFormat.SelectedIndex = Math.Max(0, comboFormat.SelectedIndex);
+					// Setting the slider fires its change handler, which syncs again. The explicit
+					// call below covers an unchanged value.
+					qualitySlider.Value = (int)myKey.GetValue("Quality");
+					this.SyncVideoProfile();
 
-				TextboxConvertPath.Text = (String)myKey.GetValue("Path");
+					TextboxConvertPath.Text = (String)myKey.GetValue("Path");
+				}
 			}
 			catch
 			{
-				RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(sRegLink);
-				myKey.SetValue("Format", comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-				myKey.SetValue("Quality", (int)qualitySlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
-				this.SyncVideoProfile();
+				using (RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(sRegLink))
+				{
+					myKey.SetValue("Format", comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+					myKey.SetValue("Quality", (int)qualitySlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
+					this.SyncVideoProfile();
 
-				myKey.SetValue("Path", TextboxConvertPath.Text);
+					myKey.SetValue("Path", TextboxConvertPath.Text);
+				}
 			}
 		}
 
 		private void SaveSettings()
 		{
 			String sRegLink = mainWindow.g_sAppRegKey + "\\Video";
-			RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(sRegLink);
-			myKey.SetValue("Format", comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-			myKey.SetValue("Quality", (int)qualitySlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
-			myKey.SetValue("Path", TextboxConvertPath.Text);
+			using (RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(sRegLink))
+			{
+				myKey.SetValue("Format", comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+				myKey.SetValue("Quality", (int)qualitySlider.Value, Microsoft.Win32.RegistryValueKind.DWord);
+				myKey.SetValue("Path", TextboxConvertPath.Text);
+			}
 		}
 
 		#region "Sync Profile..."
@@ -1207,11 +1213,12 @@ namespace aConverter
 				btnCancel.Visibility = Visibility.Hidden;
 
                 // sCurConvertPath is the last output file reported to OnConvertProgress, so after
-                // a cancel this removes the partly written output of the aborted job.
+                // a cancel this removes the partly written output of the aborted job. A job
+                // canceled before its first report has left no path.
                 if (bConvertCanceled)
                 {
                     bConvertCanceled = false;
-                    File.Delete(sCurConvertPath);
+                    if (sCurConvertPath != null) File.Delete(sCurConvertPath);
                 }
                 sCurConvertPath = null; 
 				bConverting = false;
@@ -1230,8 +1237,8 @@ namespace aConverter
 		}
 
 		/// <summary>
-		/// DVD form of ConvertFileList. A missing source file shows a message and returns without
-		/// the done branch, leaving bConverting set.
+		/// DVD form of ConvertFileList. A missing source file shows a message and ends the batch
+		/// through the done branch.
 		/// </summary>
 		private void ConvertDVDList()
 		{
@@ -1265,6 +1272,8 @@ namespace aConverter
 
                     wndMessage dlgmsg = new wndMessage(stdEntryText);
                     dlgmsg.ShowDialog();
+                    iCurConvertIndex = listViewVideoDVD.Items.Count;
+                    ConvertDVDList();
                     return;
                 }
 
@@ -1281,10 +1290,10 @@ namespace aConverter
 				// passes end -1 together with start 0.
 				if (viinfo.iNumberOfChapters == 0)
 				{
-                    // Positions are divided by 10,000,000 to get seconds. The long division here
-                    // drops the fraction, so 15,500,000 becomes 1 s.
-                    dStartTime = (viinfo.lStartTime / 10000000);
-                    dEndTime = (viinfo.lStartTime + viinfo.lDuration) / 10000000;
+                    // Positions are divided by 10,000,000 to get seconds, keeping the fraction, so
+                    // 15,500,000 becomes 1.55 s.
+                    dStartTime = (viinfo.lStartTime / 10000000.0);
+                    dEndTime = (viinfo.lStartTime + viinfo.lDuration) / 10000000.0;
 				}
 				else
 				{
@@ -1336,7 +1345,7 @@ namespace aConverter
                 if (bConvertCanceled)
                 {
                     bConvertCanceled = false;
-                    File.Delete(sCurConvertPath);
+                    if (sCurConvertPath != null) File.Delete(sCurConvertPath);
                 }
                 sCurConvertPath = null; 
 				bConverting = false;

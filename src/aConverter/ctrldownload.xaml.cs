@@ -70,14 +70,16 @@ namespace aConverter
             {
                 // OpenSubKey returns null for a missing key, so GetValue throws and the catch
                 // stores the current folder as the first saved value.
-                Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sRegPath);
-                string sPath = (string)Key.GetValue("Path");
-                TextboxTargetPath.Text = sPath;
+                using (Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sRegPath))
+                {
+                    string sPath = (string)Key.GetValue("Path");
+                    TextboxTargetPath.Text = sPath;
+                }
             }
             catch
             {
-                Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(sRegPath);
-                Key.SetValue("Path", TextboxTargetPath.Text);
+                using (Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(sRegPath))
+                    Key.SetValue("Path", TextboxTargetPath.Text);
             }
         }
 
@@ -85,8 +87,8 @@ namespace aConverter
         {
             string sRegPath = mainWindow.g_sAppRegKey + "\\Download";
             // CreateSubKey opens the key if it exists and creates it otherwise.
-            Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(sRegPath);
-            Key.SetValue("Path", TextboxTargetPath.Text);
+            using (Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(sRegPath))
+                Key.SetValue("Path", TextboxTargetPath.Text);
         }
 
         private void btnTargetPath_Click(object sender, RoutedEventArgs e)
@@ -146,7 +148,9 @@ namespace aConverter
             }
 
             // The worker reads the URL from this field and the results from flvFinder's shared
-            // state, so only one parse should be in flight at a time.
+            // state, so while one parse is in flight another link is not taken.
+            if (WorkerLinkParser != null && WorkerLinkParser.IsBusy)
+                return;
             sCurInputUrl = inputurl;
 
             // The cast requires the checkbox to hold true or false; a null IsChecked would throw.
@@ -359,6 +363,9 @@ namespace aConverter
                     catch
                     {
                         DownloadIndex++;
+                        // The next item tried must be a checked one, as in the scan above.
+                        while (DownloadIndex < listViewDownload.Items.Count && !videoList[DownloadIndex].IsSelected)
+                            DownloadIndex++;
                         if (DownloadIndex >= listViewDownload.Items.Count)
                         {
                             DownloadIndex = 0;
@@ -447,7 +454,13 @@ namespace aConverter
 
         private void DownloadFileCompletedCallback(object sender, AsyncCompletedEventArgs e)
         {
-            if (!bDownloadCanceled)
+            if (!bDownloadCanceled && e.Error != null)
+            {
+                // A failed transfer is not done: the item stays checked for a later run and its
+                // broken file is removed.
+                System.IO.File.Delete(sCurDownloadPath);
+            }
+            else if (!bDownloadCanceled)
             {
                 ObservableCollection<FlashVideo> videoList = listViewDownload.ItemsSource as ObservableCollection<FlashVideo>;
                 // Same offset as the progress callback: the item that just finished is at
@@ -469,7 +482,7 @@ namespace aConverter
                 myFlashVideo.IsSelected = false;
             }
 
-            // Runs on success and after cancel alike; this call is what chains the queue to the
+            // Runs on success, failure and cancel alike; this call is what chains the queue to the
             // next checked item or ends the session.
             DownloadVideo();
         }
@@ -568,11 +581,13 @@ namespace aConverter
             int nIndex = listViewDownload.SelectedIndex;
 
             // While a download runs, the active item is at DownloadIndex - 1, so removing it here
-            // is refused when a client exists.
+            // is refused when a client exists. Removing an item before it moves it up one place.
             if (DownloadIndex != nIndex + 1 || VideoDownloadClient == null)
             {
                 ObservableCollection<FlashVideo> videoList = listViewDownload.ItemsSource as ObservableCollection<FlashVideo>;
                 videoList.RemoveAt(nIndex);
+                if (nIndex < DownloadIndex)
+                    DownloadIndex--;
             }
 
             ICollectionView view = CollectionViewSource.GetDefaultView(listViewDownload.ItemsSource);
@@ -585,8 +600,9 @@ namespace aConverter
             if (nCount == 0)
                 return;
 
-            // A running transfer is cancelled before the list is cleared.
-            if (VideoDownloadClient != null)
+            // A running transfer is cancelled before the list is cleared; the client of a finished
+            // session is left alone.
+            if (VideoDownloadClient != null && bDownloading)
             {
                 try
                 {

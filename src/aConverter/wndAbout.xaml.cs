@@ -75,13 +75,15 @@ namespace aConverter
         /// </summary>
         private void GoToWebPage(string WebUrl)
         {
-            Process oIEProcess = new Process();
-            oIEProcess.StartInfo.FileName = WebUrl;
-            try
+            using (Process oIEProcess = new Process())
             {
-                oIEProcess.Start();
+                oIEProcess.StartInfo.FileName = WebUrl;
+                try
+                {
+                    oIEProcess.Start();
+                }
+                catch { }
             }
-            catch { }
         }
     }
 }

@@ -151,7 +151,8 @@ namespace aConverter
 
         private void btnClose_Click(object sender, RoutedEventArgs e)
         {
-            DialogResult = false;
+            // Closing ends a running download as Cancel does.
+            btnCancel_Click(sender, e);
         }
 
         private void updateProductProgressCallback(Object sender, DownloadProgressChangedEventArgs e)
@@ -168,9 +169,13 @@ namespace aConverter
 
         private void updateProductDownloadCompletedCallback(Object sender, System.ComponentModel.AsyncCompletedEventArgs e)
         {
+            downloadClient.Dispose();
             if (bCanceled)
                 return;
             btnDownload.IsEnabled = true;
+            // A failed download leaves the dialog open, so the user can try again or cancel.
+            if (e.Error != null)
+                return;
             DialogResult = true;
         }
     }

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;
+using Microsoft.Win32;
+using Ralbevel.Common;
 using Xunit;
 
 namespace aConverter.Tests
@@ -27,6 +29,16 @@ namespace aConverter.Tests
             Assert.Contains("/aConverter/Messages/@TXT_NO_ENTRYS", paths);
             List<string> missing = paths.FindAll(p => doc.SelectSingleNode(p) == null || doc.SelectSingleNode(p).Value.Length == 0);
             Assert.Empty(missing);
+        }
+
+        // On the first run the application's key does not exist yet; the settings must still be kept.
+        [Fact]
+        public void SettingsAreKeptFromTheFirstRun()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree(AppHelper.Instance.RegistryPath, false);
+            AppHelper settings = (AppHelper)Activator.CreateInstance(typeof(AppHelper), true);
+            settings.SetRegistyInt("Video", "Format", 2);
+            Assert.Equal(2, settings.GetRegistyInt("Video", "Format", 0));
         }
     }
 }

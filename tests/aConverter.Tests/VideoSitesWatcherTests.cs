@@ -10,8 +10,9 @@ namespace aConverter.Tests
         static CVideoSitesWatcher Check(string portals)
         {
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "aConverterTests", "Watcher");
-            Directory.CreateDirectory(folder);
-            File.Delete(Path.Combine(folder, "HDX4VideoSites.xml"));
+            // As on the first run, the cache folder does not exist yet.
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
             CVideoSitesWatcher watcher = new CVideoSitesWatcher();
             using (new LocalServer(r => r.Url.AbsolutePath == "/videosites.xml" ? "<Portals>" + portals + "</Portals>" : null))
                 watcher.CheckVideoPortals("aConverterTests", "Watcher");

@@ -74,7 +74,8 @@ namespace Ralbevel.Common
             
             registryPath = string.Format("Software\\{0}\\{1}", company, title);
 
-            currentUserRegistryKey = Registry.CurrentUser.OpenSubKey(registryPath, true);
+            // Opens the key writable, and makes it on the first run.
+            currentUserRegistryKey = Registry.CurrentUser.CreateSubKey(registryPath);
         }
         #endregion
 
@@ -179,7 +180,7 @@ namespace Ralbevel.Common
             { }
         }
 
-        public string[] GetRegistyMultiString(string section, string key, string defaultValue = null)
+        public string[] GetRegistyMultiString(string section, string key, string[] defaultValue = null)
         {
             string[] value = GetRegistyValue(section, key, RegistryValueKind.MultiString, defaultValue) as string[];
             return value;
