@@ -27,8 +27,8 @@ namespace PhotoFileListData
 
         public override string ToString()
         {
-            // Throws NullReferenceException while FileName is unset.
-            return filename.ToString();
+            // Null while FileName is unset.
+            return filename;
         }
 
 
@@ -118,9 +118,7 @@ namespace PhotoFileListData
             set
             {
                 fileDatePhotoMade = value;
-                // Raises "FileDate", not the property name, so only listeners for "FileDate" are
-                // notified.
-                OnPropertyChanged("FileDate");
+                OnPropertyChanged("FileCaptureDate");
             }
         }
 

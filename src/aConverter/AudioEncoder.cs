@@ -23,6 +23,10 @@ namespace aConverter
         public string sCurrentInputFile;
         public int iCurrentConvertIndex;
         private string sCurrentOutputFile;
+        // Set when the converter refuses a job; Run reports it as an error.
+        private bool bJobRefused;
+        // Output files of the jobs queued since the last Run, not yet on disk.
+        private List<string> queuedOutputFiles = new List<string>();
 
         [DllImport("ole32.dll",
             EntryPoint = "CoGetClassObject",
@@ -103,7 +107,7 @@ namespace aConverter
 
         /// <summary>
         /// Creates the converter as BatchEncoder does; if that fails, oAudioEncoder stays null and
-        /// the try blocks around AddJob, EncRun and EncStop swallow the exceptions.
+        /// the try blocks around AddJob, EncRun and EncStop catch the exceptions.
         /// </summary>
         private void InitializeAudioEncoder()
         {
@@ -126,13 +130,13 @@ namespace aConverter
             this.mainWindow = ctrl;
             // outputpath is joined without a separator, so it must end with a backslash. If
             // "song.mp3" exists, the loop tries "song 1.mp3", "song 2.mp3" and so on until a name
-            // is free. Existence is checked when the job is queued, not when it runs, so two
-            // queued jobs with the same name get the same path.
+            // is free. Existence is checked when the job is queued, not when it runs, so the
+            // outputs of jobs queued for the same run count as taken too.
             string sPath = outputpath + filename + "." + fileextension;
             FileInfo fiOutput = new FileInfo(sPath);
 
             int count = 0;
-            while (fiOutput.Exists)
+            while (fiOutput.Exists || queuedOutputFiles.Contains(sPath))
             {
                 count++;
                 sPath = outputpath + filename + " " + count + "." + fileextension;
@@ -196,13 +200,15 @@ namespace aConverter
             ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).AddAudioStream(0, 0);
             this.sCurrentOutputFile = sPath;
 
-            // If AddJob throws, the file is silently not queued.
+            // If AddJob throws, the file is not queued and the next Run reports an error.
             try
             {
                 ((HDX4MediaConverter2.IHDX4MediaConverter)oAudioEncoder).AddJob(oAudioEncoderJob1);
+                queuedOutputFiles.Add(sPath);
             }
             catch
             {
+                this.bJobRefused = true;
             }
         }
 
@@ -215,7 +221,7 @@ namespace aConverter
             FileInfo fiOutput = new FileInfo(sPath);
 
             int count = 0;
-            while (fiOutput.Exists)
+            while (fiOutput.Exists || queuedOutputFiles.Contains(sPath))
             {
                 count++;
                 sPath = outputpath + filename + " " + count + "." + fileextension;
@@ -264,26 +270,31 @@ namespace aConverter
             try
             {
                 ((HDX4MediaConverter2.IHDX4MediaConverter)oAudioEncoder).AddJob(oAudioEncoderJob1);
+                queuedOutputFiles.Add(sPath);
             }
             catch
             {
+                this.bJobRefused = true;
             }
         }
 
         /// <summary>
-        /// Both flags are reset before each run. Exceptions from EncRun are swallowed, so
-        /// bErrorConvert is not set here.
+        /// Both flags are reset before each run. A job refused since the last run, or an exception
+        /// from EncRun, sets bErrorConvert.
         /// </summary>
         public void Run()
         {
             this.bAbortConvert = false;
-            this.bErrorConvert = false;
+            this.bErrorConvert = this.bJobRefused;
+            this.bJobRefused = false;
+            queuedOutputFiles.Clear();
             try
             {
                 ((HDX4MediaConverter2.IHDX4MediaConverter)oAudioEncoder).EncRun();
             }
             catch
             {
+                this.bErrorConvert = true;
             }
         }
 

@@ -23,6 +23,10 @@ namespace aConverter
         public string sCurrentInputFile;
         public int iCurrentConvertIndex;
         string sCurrentOutputFile;
+        // Set when the converter refuses a job; Run reports it as an error.
+        bool bJobRefused;
+        // Output files of the jobs queued since the last Run, not yet on disk.
+        System.Collections.Generic.List<string> queuedOutputFiles = new System.Collections.Generic.List<string>();
 
         public BatchEncoder()
         {
@@ -38,8 +42,8 @@ namespace aConverter
             FileInfo dummy = new FileInfo(outputfile);
             int nFileNr = 0;
             // Counts up until a free name is found: "clip.mp4", then "clip 1.mp4", "clip 2.mp4"
-            // and so on. Only files already on disk are checked.
-            while (dummy.Exists)
+            // and so on. Files on disk and the outputs of jobs queued for the same run are taken.
+            while (dummy.Exists || queuedOutputFiles.Contains(outputfile))
             {
                 nFileNr++;
                 outputfile = outputpath + filename + " " + nFileNr + "." + fileextension;
@@ -60,13 +64,15 @@ namespace aConverter
             job.AddVideoStream(0, 0);
             job.AddAudioStream(0, 0);
             this.sCurrentOutputFile = outputfile;
-            // If AddJob throws, the job is dropped without notice.
+            // If AddJob throws, the job is dropped and the next Run reports an error.
             try
             {
                 this.oBatchEncoder.AddJob(job);
+                queuedOutputFiles.Add(outputfile);
             }
             catch
             {
+                this.bJobRefused = true;
             }
         }
         /// <summary>
@@ -80,7 +86,7 @@ namespace aConverter
             string outputfile = outputpath + filename + "." + fileextension;
             FileInfo dummy = new FileInfo(outputfile);
             int nFileNr = 0;
-            while (dummy.Exists)
+            while (dummy.Exists || queuedOutputFiles.Contains(outputfile))
             {
                 nFileNr++;
                 outputfile = outputpath + filename + " " + nFileNr + "." + fileextension;
@@ -106,17 +112,21 @@ namespace aConverter
             try
             {
                 this.oBatchEncoder.AddJob(job);
+                queuedOutputFiles.Add(outputfile);
             }
             catch
             {
+                this.bJobRefused = true;
             }
         }
         public void Run()
         {
-            // Both flags are cleared at the start of every run; Abort sets bAbortConvert again.
+            // Both flags are cleared at the start of every run; Abort sets bAbortConvert again. A
+            // job refused since the last run, or a run that cannot start, is an error.
             this.bAbortConvert = false;
-            this.bErrorConvert = false;
-            
+            this.bErrorConvert = this.bJobRefused;
+            this.bJobRefused = false;
+            queuedOutputFiles.Clear();
 
             try
             {
@@ -124,6 +134,7 @@ namespace aConverter
             }
             catch
             {
+                this.bErrorConvert = true;
             }
         }
         public void Abort()
@@ -166,7 +177,7 @@ namespace aConverter
         void InvokeInitializeBatchEncoder()
         {
             // If both attempts fail, oBatchEncoder stays null. The try blocks around AddJob,
-            // EncRun and EncStop then swallow the resulting exceptions.
+            // EncRun and EncStop then catch the resulting exceptions.
             try
             {
                 oBatchEncoder = new HDX4MediaConverter2.CHDX4MediaConverterImpl();
@@ -179,7 +190,8 @@ namespace aConverter
             {
                 try
                 {
-                    oBatchEncoder.Uninitialize();
+                    if (oBatchEncoder != null)
+                        oBatchEncoder.Uninitialize();
                     oBatchEncoder = null;
                     oBatchEncoder = new HDX4MediaConverter2.CHDX4MediaConverterImpl();
                 }

@@ -30,7 +30,7 @@ namespace aConverter
             try
             {
                 BitmapImage suppImageSource = new BitmapImage(new Uri(pitem.FileLink));
-                System.Drawing.Image img = System.Drawing.Image.FromFile(pitem.FileLink);
+                using (System.Drawing.Image img = System.Drawing.Image.FromFile(pitem.FileLink))
                     imgCover.Source = suppImageSource;
             }
             catch { }

@@ -97,84 +97,14 @@ namespace aConverter
 
         private void saveImageAs()
         {
-            Image image = Image.FromFile(m_sSourcePath);
-
-            // Both modes draw the whole source into the target box, ignoring its aspect ratio.
-            if (m_bKeepSize || m_bStretch)
+            // Disposed at the end, so the source file is not kept open.
+            using (Image image = Image.FromFile(m_sSourcePath))
             {
-                Bitmap newImg = new Bitmap(m_nWidth, m_nHeight);
-
-
-                using (Graphics gr = Graphics.FromImage(newImg))
-                {
-                    gr.DrawImage(image, 0, 0, m_nWidth, m_nHeight);
-                }
-
-
-                newImg.Save(m_sTargetPath, m_format);
-            }
-            else
-            {
-                double ratio_source = (double)image.Width / (double)image.Height;
-                double ratio_target = (double)m_nWidth / (double)m_nHeight;
-                // Source is wider than target. Example: source 400x200 (ratio 2), target 100x100
-                // (ratio 1). Fill gives newHeight 50 and h 25, so the picture spans rows 25 to 75
-                // with bars above and below. Otherwise newWidth is 200 and w is 50, so drawing at
-                // x -50 keeps only the middle 100 columns.
-                if (ratio_source / ratio_target > 1)
-                {//splash the higth 
-
-                    Bitmap newImg = new Bitmap(m_nWidth, m_nHeight);
-
-                    if (m_bFill)
-                    {
-                        int newHeight = (int)(m_nHeight * (ratio_target / ratio_source));//h1*ratio_target/ratio_source= h2
-                        int h = (m_nHeight - newHeight) / 2;
-                        using (Graphics gr = Graphics.FromImage(newImg))
-                        {
-                            gr.DrawImage(image, 0, h, m_nWidth, newHeight);//h1-h2/2
-                        }
-                    }
-                    else
-                    {
-                        int newWidth = (int)(m_nWidth * (ratio_source / ratio_target));
-                        int w = (newWidth - m_nWidth) / 2;
-                        using (Graphics gr = Graphics.FromImage(newImg))
-                        {
-                            gr.DrawImage(image, -w, 0, newWidth, m_nHeight);
-                        }
-                    }
-
-                    newImg.Save(m_sTargetPath, m_format);
-                }
-                else if (ratio_source / ratio_target < 1)
-                {//splash width
-                    Bitmap newImg = new Bitmap(m_nWidth, m_nHeight);
-
-                    if (m_bFill)
-                    {
-                        int newWidth = (int)(m_nWidth * (ratio_source / ratio_target));
-                        int w = (m_nWidth - newWidth) / 2;
-                        using (Graphics gr = Graphics.FromImage(newImg))
-                        {
-                            gr.DrawImage(image, w, 0, newWidth, m_nHeight);
-                        }
-                    }
-                    else
-                    {
-                        int newHeight = (int)(m_nHeight * (ratio_target / ratio_source));
-                        int h = (newHeight - m_nHeight) / 2;
-
-                        using (Graphics gr = Graphics.FromImage(newImg))
-                        {
-                            gr.DrawImage(image, 0, -h, m_nWidth, newHeight);
-                        }
-                    }
-                    newImg.Save(m_sTargetPath, m_format);
-                }
-                else//same width and height
+                // Both modes draw the whole source into the target box, ignoring its aspect ratio.
+                if (m_bKeepSize || m_bStretch)
                 {
                     Bitmap newImg = new Bitmap(m_nWidth, m_nHeight);
+
 
                     using (Graphics gr = Graphics.FromImage(newImg))
                     {
@@ -183,6 +113,82 @@ namespace aConverter
 
 
                     newImg.Save(m_sTargetPath, m_format);
+                    newImg.Dispose();
+                }
+                else
+                {
+                    double ratio_source = (double)image.Width / (double)image.Height;
+                    double ratio_target = (double)m_nWidth / (double)m_nHeight;
+                    // Source is wider than target. Example: source 400x200 (ratio 2), target 100x100
+                    // (ratio 1). Fill gives newHeight 50 and h 25, so the picture spans rows 25 to 75
+                    // with bars above and below. Otherwise newWidth is 200 and w is 50, so drawing at
+                    // x -50 keeps only the middle 100 columns.
+                    if (ratio_source / ratio_target > 1)
+                    {//splash the higth 
+
+                        Bitmap newImg = new Bitmap(m_nWidth, m_nHeight);
+
+                        if (m_bFill)
+                        {
+                            int newHeight = (int)(m_nHeight * (ratio_target / ratio_source));//h1*ratio_target/ratio_source= h2
+                            int h = (m_nHeight - newHeight) / 2;
+                            using (Graphics gr = Graphics.FromImage(newImg))
+                            {
+                                gr.DrawImage(image, 0, h, m_nWidth, newHeight);//h1-h2/2
+                            }
+                        }
+                        else
+                        {
+                            int newWidth = (int)(m_nWidth * (ratio_source / ratio_target));
+                            int w = (newWidth - m_nWidth) / 2;
+                            using (Graphics gr = Graphics.FromImage(newImg))
+                            {
+                                gr.DrawImage(image, -w, 0, newWidth, m_nHeight);
+                            }
+                        }
+
+                        newImg.Save(m_sTargetPath, m_format);
+                        newImg.Dispose();
+                    }
+                    else if (ratio_source / ratio_target < 1)
+                    {//splash width
+                        Bitmap newImg = new Bitmap(m_nWidth, m_nHeight);
+
+                        if (m_bFill)
+                        {
+                            int newWidth = (int)(m_nWidth * (ratio_source / ratio_target));
+                            int w = (m_nWidth - newWidth) / 2;
+                            using (Graphics gr = Graphics.FromImage(newImg))
+                            {
+                                gr.DrawImage(image, w, 0, newWidth, m_nHeight);
+                            }
+                        }
+                        else
+                        {
+                            int newHeight = (int)(m_nHeight * (ratio_target / ratio_source));
+                            int h = (newHeight - m_nHeight) / 2;
+
+                            using (Graphics gr = Graphics.FromImage(newImg))
+                            {
+                                gr.DrawImage(image, 0, -h, m_nWidth, newHeight);
+                            }
+                        }
+                        newImg.Save(m_sTargetPath, m_format);
+                        newImg.Dispose();
+                    }
+                    else//same width and height
+                    {
+                        Bitmap newImg = new Bitmap(m_nWidth, m_nHeight);
+
+                        using (Graphics gr = Graphics.FromImage(newImg))
+                        {
+                            gr.DrawImage(image, 0, 0, m_nWidth, m_nHeight);
+                        }
+
+
+                        newImg.Save(m_sTargetPath, m_format);
+                        newImg.Dispose();
+                    }
                 }
             }
         }

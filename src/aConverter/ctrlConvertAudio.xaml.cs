@@ -105,10 +105,12 @@ namespace aConverter
 		{
 			try
 			{
-				RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(mainWindow.g_sAppRegKey + "\\Audio");
-				comboFormat.SelectedIndex = Math.Max(0, (int)myKey.GetValue("Format"));
-				comboAudioBitrate.SelectedIndex = (int)myKey.GetValue("Quality");
-				TextboxConvertPath.Text = (String)myKey.GetValue("Path");
+				using (RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(mainWindow.g_sAppRegKey + "\\Audio"))
+				{
+					comboFormat.SelectedIndex = Math.Max(0, (int)myKey.GetValue("Format"));
+					comboAudioBitrate.SelectedIndex = (int)myKey.GetValue("Quality");
+					TextboxConvertPath.Text = (String)myKey.GetValue("Path");
+				}
 			}
 			catch
 			{
@@ -118,10 +120,12 @@ namespace aConverter
 
 		private void SaveSettings()
 		{
-			RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(mainWindow.g_sAppRegKey + "\\Audio");
-			myKey.SetValue("Format", comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-			myKey.SetValue("Quality", comboAudioBitrate.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-			myKey.SetValue("Path", TextboxConvertPath.Text);
+			using (RegistryKey myKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(mainWindow.g_sAppRegKey + "\\Audio"))
+			{
+				myKey.SetValue("Format", comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+				myKey.SetValue("Quality", comboAudioBitrate.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+				myKey.SetValue("Path", TextboxConvertPath.Text);
+			}
 		}
 
 		#region "Sync Profile..."

@@ -182,23 +182,27 @@ namespace aConverter
             subkey = mainWindow.g_sAppRegKey+ @"\Photo";
             try
             {
-                Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(subkey);
-                // A missing key leaves rk null, and a missing value makes the int cast throw.
-                // Either way the catch creates the key from the current control values. Values
-                // read before the failure stay applied.
-                comboFormat.SelectedIndex = (int)rk.GetValue("Format");
-                // Guards against a stored -1, which is what an empty selection is saved as.
-                comboFormat.SelectedIndex = Math.Max(0, comboFormat.SelectedIndex);
+                using (Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(subkey))
+                {
+                    // A missing key leaves rk null, and a missing value makes the int cast throw.
+                    // Either way the catch creates the key from the current control values. Values
+                    // read before the failure stay applied.
+                    comboFormat.SelectedIndex = (int)rk.GetValue("Format");
+                    // Guards against a stored -1, which is what an empty selection is saved as.
+                    comboFormat.SelectedIndex = Math.Max(0, comboFormat.SelectedIndex);
 
-                comboSize.SelectedIndex = (int)rk.GetValue("Quality");
-                TextboxConvertPath.Text = (string)rk.GetValue("Path");
+                    comboSize.SelectedIndex = (int)rk.GetValue("Quality");
+                    TextboxConvertPath.Text = (string)rk.GetValue("Path");
+                }
             }
             catch
             {
-                Microsoft.Win32.RegistryKey rkCreate = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subkey);
-                rkCreate.SetValue("Format", comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-                rkCreate.SetValue("Quality", comboSize.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-                rkCreate.SetValue("Path", TextboxConvertPath.Text);
+                using (Microsoft.Win32.RegistryKey rkCreate = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subkey))
+                {
+                    rkCreate.SetValue("Format", comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+                    rkCreate.SetValue("Quality", comboSize.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+                    rkCreate.SetValue("Path", TextboxConvertPath.Text);
+                }
             }
         }
 
@@ -208,10 +212,12 @@ namespace aConverter
             string subkey = mainWindow.g_sAppRegKey+ @"\Photo";
             // CreateSubKey opens the key if it already exists, so this overwrites the previous
             // values.
-            Microsoft.Win32.RegistryKey rkCreate = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subkey);
-            rkCreate.SetValue("Format", comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-            rkCreate.SetValue("Quality", comboSize.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
-            rkCreate.SetValue("Path", TextboxConvertPath.Text);
+            using (Microsoft.Win32.RegistryKey rkCreate = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(subkey))
+            {
+                rkCreate.SetValue("Format", comboFormat.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+                rkCreate.SetValue("Quality", comboSize.SelectedIndex, Microsoft.Win32.RegistryValueKind.DWord);
+                rkCreate.SetValue("Path", TextboxConvertPath.Text);
+            }
         }
 
         // read saved properties from an irregular format; characters may be written sometimes on uneven positions
@@ -295,8 +301,9 @@ namespace aConverter
             // extract name Without Extension
             string strExtensionLess = System.IO.Path.GetFileNameWithoutExtension(sInputFile);
             string strExtension = System.IO.Path.GetExtension(sInputFile);
-            // Drops the leading dot; a file without an extension makes Remove throw.
-            strExtension = strExtension.Remove(0, 1);
+            // Drops the leading dot; a file without an extension has none.
+            if (strExtension.Length > 0)
+                strExtension = strExtension.Remove(0, 1);
 
             // load image info from file
             System.IO.FileInfo fi = new System.IO.FileInfo(sInputFile);
@@ -310,11 +317,23 @@ namespace aConverter
             photoItem.FileDateLastChanged = dtChanged.ToShortDateString();
             photoItem.FileName = strExtensionLess;
             photoItem.FileLink = sInputFile;
-            // An unreadable image throws out of FromFile, so this returns a filled item or throws.
-            System.Drawing.Image imgPhoto = System.Drawing.Image.FromFile(sInputFile);
-            photoItem.FileResolution = imgPhoto.Width.ToString() + " x " + imgPhoto.Height.ToString();
-            photoItem.nWidth = imgPhoto.Width;
-            photoItem.nHeight = imgPhoto.Height;
+            // An unreadable image throws out of FromFile; it is not added, so null is returned.
+            System.Drawing.Image imgPhoto;
+            try
+            {
+                imgPhoto = System.Drawing.Image.FromFile(sInputFile);
+            }
+            catch
+            {
+                return null;
+            }
+            // Disposed at once, so the source file is not kept open.
+            using (imgPhoto)
+            {
+                photoItem.FileResolution = imgPhoto.Width.ToString() + " x " + imgPhoto.Height.ToString();
+                photoItem.nWidth = imgPhoto.Width;
+                photoItem.nHeight = imgPhoto.Height;
+            }
             photoItem.IsSelected = true;
             photoItem.ProgressValue = 0;
             return photoItem;
@@ -738,12 +757,14 @@ namespace aConverter
                 {
                     try
                     {
-                        System.Drawing.Image img = System.Drawing.Image.FromFile(item.FileLink);
-                        item.FileResolution = img.Width.ToString() + " x " + img.Height.ToString();
-                        item.nWidth = img.Width;
-                        item.nHeight = img.Height;
-                        ReadExifData(img.PropertyItems, item);
-                        item.ExifLoaded = true;
+                        using (System.Drawing.Image img = System.Drawing.Image.FromFile(item.FileLink))
+                        {
+                            item.FileResolution = img.Width.ToString() + " x " + img.Height.ToString();
+                            item.nWidth = img.Width;
+                            item.nHeight = img.Height;
+                            ReadExifData(img.PropertyItems, item);
+                            item.ExifLoaded = true;
+                        }
                     }
                     catch
                     { }

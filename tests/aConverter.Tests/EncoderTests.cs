@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -71,6 +72,45 @@ namespace aConverter.Tests
             Assert.True(video.bErrorConvert);
             Assert.True(audio.bErrorConvert);
             Assert.Empty(Directory.GetFiles(dir));
+        }
+
+        // A run the converter cannot start, here because it was never made, is an error.
+        [Fact]
+        public void EncodersFlagARunThatFails()
+        {
+            BatchEncoder video = new BatchEncoder();
+            typeof(BatchEncoder).GetField("oBatchEncoder", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(video, null);
+            video.Run();
+            AudioEncoder audio = new AudioEncoder();
+            typeof(AudioEncoder).GetField("oAudioEncoder", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(audio, null);
+            audio.Run();
+
+            Assert.True(video.bErrorConvert);
+            Assert.True(audio.bErrorConvert);
+        }
+
+        // Jobs queued before one run each get a free name, though none of them is on disk yet.
+        [Fact]
+        public void EncodersGiveJobsQueuedTogetherTheirOwnNames()
+        {
+            Directory.CreateDirectory(dir + "a");
+            Directory.CreateDirectory(dir + "b");
+            File.WriteAllBytes(dir + "a" + Path.DirectorySeparatorChar + "clip.avi", new byte[] { 1 });
+            File.WriteAllBytes(dir + "b" + Path.DirectorySeparatorChar + "clip.avi", new byte[] { 2, 2 });
+
+            BatchEncoder video = new BatchEncoder();
+            video.AddVideoFile(null, dir + "a" + Path.DirectorySeparatorChar + "clip.avi", "clip", dir, "mp4", "<profile/>", 0.0, 0.0);
+            video.AddVideoFile(null, dir + "b" + Path.DirectorySeparatorChar + "clip.avi", "clip", dir, "mp4", "<profile/>", 0.0, 0.0);
+            video.Run();
+            AudioEncoder audio = new AudioEncoder();
+            audio.AddAudioFile(null, dir + "a" + Path.DirectorySeparatorChar + "clip.avi", "clip", dir, "mp3", "<profile/>", null, null, null, null);
+            audio.AddAudioFile(null, dir + "b" + Path.DirectorySeparatorChar + "clip.avi", "clip", dir, "mp3", "<profile/>", null, null, null, null);
+            audio.Run();
+
+            Assert.Equal(new byte[] { 1 }, WaitForFile(dir + "clip.mp4", 1));
+            Assert.Equal(new byte[] { 2, 2 }, WaitForFile(dir + "clip 1.mp4", 2));
+            Assert.Equal(new byte[] { 1 }, WaitForFile(dir + "clip.mp3", 1));
+            Assert.Equal(new byte[] { 2, 2 }, WaitForFile(dir + "clip 1.mp3", 2));
         }
 
         // The converter writes on its own thread; the file is read once it is complete and closed.
