@@ -218,7 +218,7 @@ namespace aConverter
                 String stdProfileLink = stdXMLProfilePath + phonefile.Name;
                 System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.Load(stdProfileLink);
-                System.Xml.XmlElement ne = xmlDoc.DocumentElement as System.Xml.XmlElement;
+                System.Xml.XmlElement ne = xmlDoc.DocumentElement;
                 System.Xml.XmlNode node;
                 node = ne.SelectSingleNode("@sName");
                 String nodename = node.Value;
@@ -305,15 +305,15 @@ namespace aConverter
 
 			System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
 			xmlDoc.Load(sProflePath);
-			System.Xml.XmlElement ne = xmlDoc.DocumentElement as System.Xml.XmlElement;
+			System.Xml.XmlElement ne = xmlDoc.DocumentElement;
 			System.Xml.XmlNode node = null;
 
 			// Get Bitrates...
 			node = ne.SelectSingleNode("m_CmFile/m_CmVideo/vEncoders");
 			node = node.FirstChild;
-			String sbitrateMax = (String)node.SelectSingleNode("iBitrate/@maxValue").Value;
+			String sbitrateMax = node.SelectSingleNode("iBitrate/@maxValue").Value;
 			int bitrateMax = Convert.ToInt32(sbitrateMax, 10);
-			String sbitrateMin = (String)node.SelectSingleNode("iBitrate/@minValue").Value;
+			String sbitrateMin = node.SelectSingleNode("iBitrate/@minValue").Value;
 			int bitrateMin = Convert.ToInt32(sbitrateMin, 10);
 
 			if (bitrateMax == bitrateMin)
@@ -349,7 +349,7 @@ namespace aConverter
 			for (int counter = 0; counter < len; counter++)
 			{
 				System.Xml.XmlNode subnode = node.ChildNodes[counter];
-				String subnodename = (String)subnode.SelectSingleNode("@sName").Value;
+				String subnodename = subnode.SelectSingleNode("@sName").Value;
 				ScreenSizeItems[counter] = subnodename;
 			}
 			sScrMinSize = ScreenSizeItems[0];
@@ -385,7 +385,7 @@ namespace aConverter
 			}
 
 			// Get Device Framerates...
-			String vlFramerates = (String)ne.SelectSingleNode("m_CmDevice/vDeviceFrameRate/@vlValues").Value;
+			String vlFramerates = ne.SelectSingleNode("m_CmDevice/vDeviceFrameRate/@vlValues").Value;
 			// Splits a semicolon list into items. "25000;29970" yields "25000" and "29970". Each
 			// item must parse as a whole integer.
 			MatchCollection matches = System.Text.RegularExpressions.Regex.Matches(vlFramerates, @"(\w)([^;]*)");
@@ -435,7 +435,7 @@ namespace aConverter
 			// .Value is swallowed and vlAbitrates stays null.
 			try
 			{
-				vlAbitrates = (String)node.SelectSingleNode("vBitrate/@vlValues").Value;
+				vlAbitrates = node.SelectSingleNode("vBitrate/@vlValues").Value;
 			}
 			catch
 			{
@@ -467,14 +467,14 @@ namespace aConverter
 			if (matches2.Count == 1)
 			{
 				comboAudioBitrate.Items.Clear();
-				comboAudioBitrate.Items.Add((int)iAminBitrate);
+				comboAudioBitrate.Items.Add(iAminBitrate);
 				comboAudioBitrate.SelectedIndex = 0;
 			}
 			else if (matches2.Count == 2)
 			{
 				comboAudioBitrate.Items.Clear();
-				comboAudioBitrate.Items.Add((int)iAminBitrate);
-				comboAudioBitrate.Items.Add((int)iAmaxBitrate);
+				comboAudioBitrate.Items.Add(iAminBitrate);
+				comboAudioBitrate.Items.Add(iAmaxBitrate);
 				if (qualitySlider.Value < 1)
 					comboAudioBitrate.SelectedIndex = 0;
 				else comboAudioBitrate.SelectedIndex = 1;
@@ -482,9 +482,9 @@ namespace aConverter
 			else
 			{
 				comboAudioBitrate.Items.Clear();
-				comboAudioBitrate.Items.Add((int)iAminBitrate);
-				comboAudioBitrate.Items.Add((int)iAmedBitrate);
-				comboAudioBitrate.Items.Add((int)iAmaxBitrate);
+				comboAudioBitrate.Items.Add(iAminBitrate);
+				comboAudioBitrate.Items.Add(iAmedBitrate);
+				comboAudioBitrate.Items.Add(iAmaxBitrate);
 				comboAudioBitrate.SelectedIndex = (int)qualitySlider.Value;
 			}
 
@@ -504,7 +504,7 @@ namespace aConverter
 			String sProflePath = (String)((comboFormat.Items[comboFormat.SelectedIndex] as ComboBoxItem).Tag);
 			xmlDoc.Load(sProflePath);
 
-			System.Xml.XmlElement ne = xmlDoc.DocumentElement as System.Xml.XmlElement;
+			System.Xml.XmlElement ne = xmlDoc.DocumentElement;
 			System.Xml.XmlNode node;
             
 			// Set Bitrates...
@@ -628,7 +628,7 @@ namespace aConverter
                 vi.FileName = stdFileName;
 				String stdExtension = sInputFile.Remove(0, sInputFile.LastIndexOf(".") + 1);
 				vi.FileFormat = stdExtension.ToUpper();
-				vi.FileLink = (string)sInputFile;
+				vi.FileLink = sInputFile;
 				vi.IsSelected = true;
 
 				cMedia.AnalyzeFile(sInputFile);
@@ -801,10 +801,10 @@ namespace aConverter
                 stdXMLPath += "aConverter.xml";
                 System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.Load(stdXMLPath);
-                System.Xml.XmlElement ne = xmlDoc.DocumentElement as System.Xml.XmlElement;
+                System.Xml.XmlElement ne = xmlDoc.DocumentElement;
 
 
-                String stdDVDPath = (System.String)folderBrowserDialog1.SelectedPath;
+                String stdDVDPath = folderBrowserDialog1.SelectedPath;
                 String s = stdDVDPath.Remove(0, stdDVDPath.Length - 1);
                 if (s != @"\") stdDVDPath += @"\";
                 // The chosen folder must be a disc root holding VIDEO_TS\VIDEO_TS.IFO.
@@ -1043,7 +1043,7 @@ namespace aConverter
             stdXMLPath += "aConverter.xml";
             System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
             xmlDoc.Load(stdXMLPath);
-            System.Xml.XmlElement ne = xmlDoc.DocumentElement as System.Xml.XmlElement;
+            System.Xml.XmlElement ne = xmlDoc.DocumentElement;
 
 
             DirectoryInfo dir = new DirectoryInfo( TextboxConvertPath.Text );
@@ -1199,7 +1199,7 @@ namespace aConverter
                 stdXMLPath += "aConverter.xml";
                 System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.Load(stdXMLPath);
-                System.Xml.XmlElement ne = xmlDoc.DocumentElement as System.Xml.XmlElement;
+                System.Xml.XmlElement ne = xmlDoc.DocumentElement;
                 System.Xml.XmlNode node;
                 node = ne.SelectSingleNode("/aConverter/Convert/Progress/@TXT_INFO_DONE");
                 String stdEntryText = node.Value;
@@ -1264,7 +1264,7 @@ namespace aConverter
                     stdXMLPath += "aConverter.xml";
                     System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                     xmlDoc.Load(stdXMLPath);
-                    System.Xml.XmlElement ne = xmlDoc.DocumentElement as System.Xml.XmlElement;
+                    System.Xml.XmlElement ne = xmlDoc.DocumentElement;
 
                     System.Xml.XmlNode node;
                     node = ne.SelectSingleNode("/aConverter/Messages/@TXT_DVD_NOT_FOUND");
@@ -1329,7 +1329,7 @@ namespace aConverter
                 stdXMLPath += "aConverter.xml";
                 System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.Load(stdXMLPath);
-                System.Xml.XmlElement ne = xmlDoc.DocumentElement as System.Xml.XmlElement;
+                System.Xml.XmlElement ne = xmlDoc.DocumentElement;
                 System.Xml.XmlNode node;
                 node = ne.SelectSingleNode("/aConverter/Convert/Progress/@TXT_INFO_DONE");
                 String stdEntryText = node.Value;
@@ -1373,7 +1373,7 @@ namespace aConverter
             stdXMLPath += "aConverter.xml";
             System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
             xmlDoc.Load(stdXMLPath);
-            System.Xml.XmlElement ne = xmlDoc.DocumentElement as System.Xml.XmlElement;
+            System.Xml.XmlElement ne = xmlDoc.DocumentElement;
             System.Xml.XmlNode node = null;
 
 			int wStr = outputfile.LastIndexOf(@"\");
@@ -1444,7 +1444,7 @@ namespace aConverter
 				System.Windows.Forms.DialogResult result = folderBrowserDialog1.ShowDialog();
 				if( result != System.Windows.Forms.DialogResult.OK ) return;
 
-                String stdUserPath = (System.String)folderBrowserDialog1.SelectedPath;
+                String stdUserPath = folderBrowserDialog1.SelectedPath;
                 String s = stdUserPath.Remove(0, stdUserPath.Length - 1);
                 if (s != @"\") stdUserPath += @"\";
 				TextboxConvertPath.Text = stdUserPath;
@@ -1513,7 +1513,7 @@ namespace aConverter
                 if (listViewVideoFiles.Items.Count <= 0) return false;
                 if (listViewVideoFiles.SelectedIndex < 0 || listViewVideoFiles.SelectedIndex >= listViewVideoFiles.Items.Count) return false;
 
-                int itemCount = (int)listViewVideoFiles.Items.Count;
+                int itemCount = listViewVideoFiles.Items.Count;
                 if (itemCount == 0) return false;
 
                 int iSelectedIndex = listViewVideoFiles.SelectedIndex;
@@ -1597,7 +1597,7 @@ namespace aConverter
                 if (listViewVideoFiles.Items.Count <= 0) return;
                 if (listViewVideoFiles.SelectedIndex < 0 || listViewVideoFiles.SelectedIndex >= listViewVideoFiles.Items.Count) return;
 
-                int itemCount = (int)listViewVideoFiles.Items.Count;
+                int itemCount = listViewVideoFiles.Items.Count;
                 if (itemCount == 0) return;
 
                 int iSelectedIndex = listViewVideoFiles.SelectedIndex;
@@ -1679,7 +1679,7 @@ namespace aConverter
                 if (listViewVideoFiles.Items.Count <= 0) return;
                 if (listViewVideoFiles.SelectedIndex < 0 || listViewVideoFiles.SelectedIndex >= listViewVideoFiles.Items.Count) return;
 
-                int itemCount = (int)listViewVideoFiles.Items.Count;
+                int itemCount = listViewVideoFiles.Items.Count;
                 if (itemCount == 0) return;
 
                 int iSelectedIndex = listViewVideoFiles.SelectedIndex;
