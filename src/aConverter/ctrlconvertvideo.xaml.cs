@@ -25,7 +25,7 @@ namespace aConverter
 	public partial class ctrlConvertVideo : UserControl
 	{
 		/// <summary>
-		/// FILE is 0 and DVD is 1. Code compares these values as int in several places.
+		/// FILE is 0 and DVD is 1.
 		/// </summary>
 		enum eSOURCE_TYPE { 
 			SOURCE_TYPE_NONE = -1,
@@ -1068,8 +1068,8 @@ namespace aConverter
 
             // Only the list of the current source type is counted and converted.
             int itemCount = 0;
-            if ((int)eSourceType == (int)eSOURCE_TYPE.SOURCE_TYPE_FILE) itemCount = listViewVideoFiles.Items.Count;
-            if ((int)eSourceType == (int)eSOURCE_TYPE.SOURCE_TYPE_DVD) itemCount = listViewVideoDVD.Items.Count;
+            if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_FILE) itemCount = listViewVideoFiles.Items.Count;
+            if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_DVD) itemCount = listViewVideoDVD.Items.Count;
             if (itemCount <= 0)
             {
                 System.Xml.XmlNode node;
@@ -1096,7 +1096,7 @@ namespace aConverter
             // Slots for unchecked rows and canceled jobs stay null.
             AddToITunesList = new String[iListFileCount];
 
-			if ((int)eSourceType == (int)eSOURCE_TYPE.SOURCE_TYPE_FILE)
+			if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_FILE)
 			{
 				for (int counter = 0; counter < listViewVideoFiles.Items.Count; counter++)
 				{
@@ -1119,7 +1119,7 @@ namespace aConverter
 				ConvertFileList();
 			}
 
-			if ((int)eSourceType == (int)eSOURCE_TYPE.SOURCE_TYPE_DVD)
+			if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_DVD)
 			{
 				for (int counter = 0; counter < listViewVideoDVD.Items.Count; counter++)
 				{
@@ -1425,11 +1425,11 @@ namespace aConverter
 
 			// Convert next file...
 			iCurConvertIndex++;
-			if ((int)eSourceType == (int)eSOURCE_TYPE.SOURCE_TYPE_FILE)
+			if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_FILE)
 			{
 				ConvertFileList();
 			}
-			if ((int)eSourceType == (int)eSOURCE_TYPE.SOURCE_TYPE_DVD)
+			if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_DVD)
 			{
 				ConvertDVDList();
 			}
@@ -1508,7 +1508,7 @@ namespace aConverter
         /// </summary>
         public bool PlayerPlay()
         {
-            if ((int)eSourceType == (int)eSOURCE_TYPE.SOURCE_TYPE_FILE)
+            if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_FILE)
             {
                 if (listViewVideoFiles.Items.Count <= 0) return false;
                 if (listViewVideoFiles.SelectedIndex < 0 || listViewVideoFiles.SelectedIndex >= listViewVideoFiles.Items.Count) return false;
@@ -1592,7 +1592,7 @@ namespace aConverter
 
         public void PlayerBack()
         {
-            if ((int)eSourceType == (int)eSOURCE_TYPE.SOURCE_TYPE_FILE)
+            if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_FILE)
             {
                 if (listViewVideoFiles.Items.Count <= 0) return;
                 if (listViewVideoFiles.SelectedIndex < 0 || listViewVideoFiles.SelectedIndex >= listViewVideoFiles.Items.Count) return;
@@ -1674,7 +1674,7 @@ namespace aConverter
 
         public void PlayerNext()
         {
-            if ((int)eSourceType == (int)eSOURCE_TYPE.SOURCE_TYPE_FILE)
+            if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_FILE)
             {
                 if (listViewVideoFiles.Items.Count <= 0) return;
                 if (listViewVideoFiles.SelectedIndex < 0 || listViewVideoFiles.SelectedIndex >= listViewVideoFiles.Items.Count) return;
@@ -1903,7 +1903,7 @@ namespace aConverter
         /// </summary>
         private void btnSaveCut_Click(object sender, RoutedEventArgs e)
         {
-            if ((int)eSourceType == (int)eSOURCE_TYPE.SOURCE_TYPE_FILE)
+            if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_FILE)
             {
                 try
                 {
@@ -1928,7 +1928,7 @@ namespace aConverter
                 }
             }
 
-            if ((int)eSourceType == (int)eSOURCE_TYPE.SOURCE_TYPE_FILE)
+            if (eSourceType == eSOURCE_TYPE.SOURCE_TYPE_FILE)
             {
                 try
                 {
