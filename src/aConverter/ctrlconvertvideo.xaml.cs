@@ -168,8 +168,8 @@ namespace aConverter
 			stdUserFolder = System.Environment.GetFolderPath( Environment.SpecialFolder.Personal );
             // Takes the last character, so the stored folder always ends with exactly one
             // backslash.
-            String s = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
-            if (s == @"\")
+            String sLastChar = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
+            if (sLastChar == @"\")
             {
                 stdUserFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }
@@ -181,19 +181,19 @@ namespace aConverter
 			TextboxConvertPath.Text = stdUserFolder;
 			btnTargetPath.ToolTip = stdUserFolder;
             stdProfilePath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            AssemblyTitleAttribute a1 = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
-            String mAppName = a1.Title;
-            AssemblyCompanyAttribute a2 = (AssemblyCompanyAttribute)System.Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyCompanyAttribute));
+            AssemblyTitleAttribute titleAttribute = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyTitleAttribute));
+            String sAppName = titleAttribute.Title;
+            AssemblyCompanyAttribute companyAttribute = (AssemblyCompanyAttribute)System.Attribute.GetCustomAttribute(Assembly.GetExecutingAssembly(), typeof(AssemblyCompanyAttribute));
             // Profiles live under the user's application data, in company and title folders taken
             // from the assembly attributes.
-            this.stdProfilePath += @"\" + a2.Company + @"\" + mAppName + @"\Profiles\";
+            this.stdProfilePath += @"\" + companyAttribute.Company + @"\" + sAppName + @"\Profiles\";
             DirectoryInfo dir = new DirectoryInfo( stdProfilePath );
             if (!dir.Exists)
             {
                 // When the per-user folder does not exist, the all-users folder is used, with the
                 // company name from the main window instead of the assembly.
                 stdProfilePath = System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-                this.stdProfilePath += @"\" + mainWindow.g_sAppCompany + @"\" + mAppName + @"\Profiles\";
+                this.stdProfilePath += @"\" + mainWindow.g_sAppCompany + @"\" + sAppName + @"\Profiles\";
             }
         }
 
@@ -213,9 +213,9 @@ namespace aConverter
             DirectoryInfo dir = new DirectoryInfo(stdXMLProfilePath);
             // Each profile's root element must carry an sName attribute. Tag keeps the full path,
             // which both profile methods load again later.
-            foreach (FileInfo phonefile in dir.GetFiles("*.xml"))
+            foreach (FileInfo profilefile in dir.GetFiles("*.xml"))
             {
-                String stdProfileLink = stdXMLProfilePath + phonefile.Name;
+                String stdProfileLink = stdXMLProfilePath + profilefile.Name;
                 System.Xml.XmlDocument xmlDoc = new System.Xml.XmlDocument();
                 xmlDoc.Load(stdProfileLink);
                 System.Xml.XmlElement ne = xmlDoc.DocumentElement;
@@ -805,8 +805,8 @@ namespace aConverter
 
 
                 String stdDVDPath = folderBrowserDialog1.SelectedPath;
-                String s = stdDVDPath.Remove(0, stdDVDPath.Length - 1);
-                if (s != @"\") stdDVDPath += @"\";
+                String sLastChar = stdDVDPath.Remove(0, stdDVDPath.Length - 1);
+                if (sLastChar != @"\") stdDVDPath += @"\";
                 // The chosen folder must be a disc root holding VIDEO_TS\VIDEO_TS.IFO.
                 stdDVDPath += "VIDEO_TS\\VIDEO_TS.IFO";
 
@@ -1445,8 +1445,8 @@ namespace aConverter
 				if( result != System.Windows.Forms.DialogResult.OK ) return;
 
                 String stdUserPath = folderBrowserDialog1.SelectedPath;
-                String s = stdUserPath.Remove(0, stdUserPath.Length - 1);
-                if (s != @"\") stdUserPath += @"\";
+                String sLastChar = stdUserPath.Remove(0, stdUserPath.Length - 1);
+                if (sLastChar != @"\") stdUserPath += @"\";
 				TextboxConvertPath.Text = stdUserPath;
 				btnTargetPath.ToolTip = stdUserPath;
 			}
