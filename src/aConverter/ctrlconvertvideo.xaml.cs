@@ -525,23 +525,23 @@ namespace aConverter
 
 			// Set Device Framerate...
 			double dVideoFps = 0;
-            System.Xml.XmlNode nd = ne.SelectSingleNode("m_CmFile/dFrameRate/@value");
+            System.Xml.XmlNode nodeFrameRate = ne.SelectSingleNode("m_CmFile/dFrameRate/@value");
             String ssFps = comboFramerate.Text;
 			// A double may show with a comma under the current culture, while the profile value
 			// needs a dot. "29,97" is stored as "29.97".
-			nd.Value = ssFps.Replace(",", ".");
+			nodeFrameRate.Value = ssFps.Replace(",", ".");
 
 			String stdVideoFps = String.Format("{0:F3}", dVideoFps);
 			stdVideoFps += " fps";
 
 			// Device Resize Mode...
-            System.Xml.XmlNode nnd = ne.SelectSingleNode("m_CmFile/eResizeMode/@dwUserChoice");
-            // If the profile has no eResizeMode node, nnd is null and the exception is swallowed,
+            System.Xml.XmlNode nodeResizeMode = ne.SelectSingleNode("m_CmFile/eResizeMode/@dwUserChoice");
+            // If the profile has no eResizeMode node, nodeResizeMode is null and the exception is swallowed,
             // so the profile keeps its own value.
             try
 			{
 				int value = 2;
-                nnd.Value = value.ToString();
+                nodeResizeMode.Value = value.ToString();
 			}
 			catch
 			{
@@ -550,12 +550,12 @@ namespace aConverter
 			// Set Audio bitrates...
 			node = ne.SelectSingleNode("m_CmFile/m_CmAudio/vEncoders");
 			node = node.FirstChild;
-			System.Xml.XmlNode subnd = node.SelectSingleNode("vBitrate/@vlValues");
-			System.Xml.XmlNode subnd2 = null;
+			System.Xml.XmlNode nodeBitrates = node.SelectSingleNode("vBitrate/@vlValues");
+			System.Xml.XmlNode nodeUserChoice = null;
 			// The audio choice is written only when the profile has a vBitrate list. The combo
 			// index is stored as lUserChoice.
-			if (subnd != null) subnd2 = node.SelectSingleNode("vBitrate/@lUserChoice");
-			if (subnd != null) subnd2.Value = comboAudioBitrate.SelectedIndex.ToString();
+			if (nodeBitrates != null) nodeUserChoice = node.SelectSingleNode("vBitrate/@lUserChoice");
+			if (nodeBitrates != null) nodeUserChoice.Value = comboAudioBitrate.SelectedIndex.ToString();
 
 			// Get file extension...
 			String stdFileExt = null;
