@@ -524,15 +524,10 @@ namespace aConverter
 			node.SelectSingleNode("iResize_width/@value").Value = iVideoWidth.ToString();
 
 			// Set Device Framerate...
-			double dVideoFps = 0;
             System.Xml.XmlNode nodeFrameRate = ne.SelectSingleNode("m_CmFile/dFrameRate/@value");
-            String ssFps = comboFramerate.Text;
 			// A double may show with a comma under the current culture, while the profile value
 			// needs a dot. "29,97" is stored as "29.97".
-			nodeFrameRate.Value = ssFps.Replace(",", ".");
-
-			String stdVideoFps = String.Format("{0:F3}", dVideoFps);
-			stdVideoFps += " fps";
+			nodeFrameRate.Value = comboFramerate.Text.Replace(",", ".");
 
 			// Device Resize Mode...
             System.Xml.XmlNode nodeResizeMode = ne.SelectSingleNode("m_CmFile/eResizeMode/@dwUserChoice");
@@ -559,8 +554,7 @@ namespace aConverter
 
 			// Get file extension...
 			String stdFileExt = null;
-            System.Xml.XmlNode ext = ne.SelectSingleNode("m_CmFile/sFileExt/@defValue");
-            stdFileExt = ext.Value;
+            stdFileExt = ne.SelectSingleNode("m_CmFile/sFileExt/@defValue").Value;
 
 			// The modified XML text, not the file path, is what the encoder receives.
 			g_sProfile = xmlDoc.InnerXml;
