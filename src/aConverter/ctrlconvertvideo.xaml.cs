@@ -393,8 +393,7 @@ namespace aConverter
 			double[] dValue = new double[matches.Count];
 			for (int counter = 0; counter < matches.Count; counter++)
 			{
-				String vladdr = matches[counter].Value;
-				double value = Convert.ToInt32(vladdr, 10);
+				double value = Convert.ToInt32(matches[counter].Value, 10);
 				// The profile stores thousandths, so 29970 becomes 29.97 fps.
 				value /= 1000;
 				dValue[counter] = value;
@@ -456,9 +455,7 @@ namespace aConverter
 			int[] iValue = new int[matches2.Count];
 			for (int counter = 0; counter < matches2.Count; counter++)
 			{
-				String vladdr = matches2[counter].Value;
-				int value = Convert.ToInt32(vladdr, 10);
-				iValue[counter] = value;
+				iValue[counter] = Convert.ToInt32(matches2[counter].Value, 10);
 			}
 			iAminBitrate = iValue[0];
 			iAmaxBitrate = iValue[matches2.Count - 1];
@@ -817,8 +814,7 @@ namespace aConverter
                 }
 
                 // Discs for which IsCSS returns true are refused before any analysis.
-                bool bTest = cMedia.IsCSS(stdDVDPath);
-                if (bTest)
+                if (cMedia.IsCSS(stdDVDPath))
                 {
                     System.Xml.XmlNode node;
                     node = ne.SelectSingleNode("/aConverter/Messages/@TXT_CSS");
@@ -1075,9 +1071,7 @@ namespace aConverter
                 return;
             }
 
-            System.Xml.XmlNode ndd;
-            ndd = ne.SelectSingleNode("/aConverter/Convert/Progress/@TXT_INFO_WORKING");
-            txtConvertStatus.Text = ndd.Value;
+            txtConvertStatus.Text = ne.SelectSingleNode("/aConverter/Convert/Progress/@TXT_INFO_WORKING").Value;
             
 			iSelectedAll = 0;
 			iSelectedCur = 0;
@@ -1370,14 +1364,10 @@ namespace aConverter
             System.Xml.XmlElement ne = xmlDoc.DocumentElement;
             System.Xml.XmlNode node = null;
 
-			int wStr = outputfile.LastIndexOf(@"\");
-			String stdOutputFilename = outputfile.Remove( 0, wStr+1 );
+			String stdOutputFilename = outputfile.Remove( 0, outputfile.LastIndexOf(@"\")+1 );
 			// iSelectedCur is raised before Run, so it already counts the item in progress, for
 			// example "2 / 5, clip.mp4".
-			int _posA = iSelectedCur;
-			int _posB = iSelectedAll;
-
-			txtConvertFile.Text = _posA + " / " + _posB + ", " + stdOutputFilename;
+			txtConvertFile.Text = iSelectedCur + " / " + iSelectedAll + ", " + stdOutputFilename;
 
 			txtConvertFormat.Text = comboFormat.Text;
 			String stdQuality = "";
@@ -1397,8 +1387,7 @@ namespace aConverter
 			// of 300, and 140 / 3 shows 46%.
 			progConvertAll.Maximum = iSelectedAll * 100;
 			progConvertAll.Value = (iSelectedCur-1)*100 + iProgressValue;
-			int iD = (int)(progConvertAll.Value / iSelectedAll);
-			txtConvertAll.Text = iD + "%";
+			txtConvertAll.Text = (int)(progConvertAll.Value / iSelectedAll) + "%";
 		}
 
 		/// <summary>
