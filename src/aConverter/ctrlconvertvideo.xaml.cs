@@ -846,7 +846,7 @@ namespace aConverter
                     return;
                 }
 
-                long lVideoChapter = 0;
+                long lLongestDuration = 0;
                 int iLongestVideoChapter = 0;
                 for (int counter = 0; counter < itemCount; counter++)
                 {
@@ -862,9 +862,9 @@ namespace aConverter
 
                     // Picks the longest title among rows that have chapters. With >= a later title
                     // of equal length wins. If no row has chapters, index 0 is used.
-                    if (vi.iNumberOfChapters > 0 && vi.lDuration >= lVideoChapter)
+                    if (vi.iNumberOfChapters > 0 && vi.lDuration >= lLongestDuration)
                     {
-                        lVideoChapter = vi.lDuration;
+                        lLongestDuration = vi.lDuration;
                         iLongestVideoChapter = counter;
                     }
                 }
@@ -1370,15 +1370,15 @@ namespace aConverter
 			txtConvertFile.Text = iSelectedCur + " / " + iSelectedAll + ", " + stdOutputFilename;
 
 			txtConvertFormat.Text = comboFormat.Text;
-			String stdQuality = "";
+			String stdStereoText = "";
 			node = ne.SelectSingleNode("/aConverter/Globals/@TXT_STEREO");
-            stdQuality = node.Value;
+            stdStereoText = node.Value;
 
             node = ne.SelectSingleNode("/aConverter/Convert/Information/@TXT_BITRATE");
             String stdBitrateText = node.Value; 
             node = ne.SelectSingleNode("/aConverter/Convert/Information/@TXT_SAMPLERATE");
             String stdSamplerateText = node.Value; 
-            txtConvertSettings.Text = "Video: " + comboScreensize.Text + ", " + comboVideoBitrate.Text + " kbps, " + comboFramerate.Text + " fps; " + "Audio: " + stdQuality + ", " + comboAudioBitrate.Text + " kbps, " + "44100" + " Hz";
+            txtConvertSettings.Text = "Video: " + comboScreensize.Text + ", " + comboVideoBitrate.Text + " kbps, " + comboFramerate.Text + " fps; " + "Audio: " + stdStereoText + ", " + comboAudioBitrate.Text + " kbps, " + "44100" + " Hz";
 			
 			progConvertCur.Value = iProgressValue;
 
