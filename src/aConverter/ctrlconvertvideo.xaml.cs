@@ -1001,7 +1001,7 @@ namespace aConverter
             }
         }
 
-        private void DVDItemDelete_Click(object sender, RoutedEventArgs e)
+        private void menuDVDDeleteAll_Click(object sender, RoutedEventArgs e)
         {
             int itemCount = listViewVideoDVD.Items.Count;
             if (itemCount == 0) return;
