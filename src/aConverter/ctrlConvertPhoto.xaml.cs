@@ -349,12 +349,12 @@ namespace aConverter
 			    // add every dropped file with a supported extension to the list
 			    for (int i = 0;i < stdFiles.Length; i++)
 			    {
-				    string s = stdFiles[i];
-				    int j = s.LastIndexOf(@".");
-				    s = s.Remove(0, j + 1);
+				    string sExtension = stdFiles[i];
+				    int j = sExtension.LastIndexOf(@".");
+				    sExtension = sExtension.Remove(0, j + 1);
 				    // The dropped extension is lowercased before it is matched against the
 				    // lowercase filter text.
-				    if (stdFileFilter.Contains(s.ToLower()))
+				    if (stdFileFilter.Contains(sExtension.ToLower()))
 				    {
 					    PhotoFileListData.PhotoFileListItem photoItem = addImageFile(stdFiles[i]);
 					    if (photoItem != null)
@@ -378,15 +378,15 @@ namespace aConverter
             if (result != System.Windows.Forms.DialogResult.OK)
                 return;
 
-            string stdFile = dlg.SelectedPath;
+            string stdFolder = dlg.SelectedPath;
             // Same trailing-backslash rule as the constructor, since output names are appended
             // directly to this text.
-            string stdDir = stdFile.Remove(0, stdFile.Length - 1);
-            if (stdDir != @"\")
-                stdFile += @"\";
+            string sLastChar = stdFolder.Remove(0, stdFolder.Length - 1);
+            if (sLastChar != @"\")
+                stdFolder += @"\";
 
-            TextboxConvertPath.Text = stdFile;
-            btnTargetPath.ToolTip = stdFile;
+            TextboxConvertPath.Text = stdFolder;
+            btnTargetPath.ToolTip = stdFolder;
         }
 
         private Rect CalculateParameters()
@@ -403,10 +403,10 @@ namespace aConverter
             if (bConverting)
                 return;
 
-            int iSelected = listViewPhoto.Items.Count;
+            int iNumItems = listViewPhoto.Items.Count;
 
             // check is playlist empty
-            if (iSelected <= 0)
+            if (iNumItems <= 0)
             {
                 XmlNode oNodeMessage;
                 // User messages are read from aConverter.xml in the application directory; a
@@ -471,7 +471,7 @@ namespace aConverter
             bConvertCanceled = false;
             sCurConvertPath = null;
             // Counts all list entries, checked or not.
-            iListFileCount = iSelected;
+            iListFileCount = iNumItems;
             iCurConvertIndex = 0;
             for (int nCnt = 0; nCnt < listViewPhoto.Items.Count; nCnt++)
             {
@@ -748,8 +748,8 @@ namespace aConverter
             }
             else
             {
-                int t = listViewPhoto.SelectedIndex;
-                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[t];
+                int iSelectedIndex = listViewPhoto.SelectedIndex;
+                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[iSelectedIndex];
 
                 // EXIF details are read once, on first request. A failed read leaves ExifLoaded
                 // false, so the next request tries again.
@@ -791,8 +791,8 @@ namespace aConverter
             }
             else
             {
-                int t = listViewPhoto.SelectedIndex;
-                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[t];
+                int iSelectedIndex = listViewPhoto.SelectedIndex;
+                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[iSelectedIndex];
 
                 // Everything before the last backslash is the containing folder.
                 string path = item.FileLink.Remove(item.FileLink.LastIndexOf(@"\"));
@@ -816,8 +816,8 @@ namespace aConverter
             }
             else
             {
-                int t = listViewPhoto.SelectedIndex;
-                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[t];
+                int iSelectedIndex = listViewPhoto.SelectedIndex;
+                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[iSelectedIndex];
                 item.IsSelected = true;
             }
         }
@@ -838,8 +838,8 @@ namespace aConverter
             }
             else
             {
-                int t = listViewPhoto.SelectedIndex;
-                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[t];
+                int iSelectedIndex = listViewPhoto.SelectedIndex;
+                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[iSelectedIndex];
                 item.IsSelected = false;
             }
         }
@@ -888,9 +888,9 @@ namespace aConverter
             }
             else
             {
-                int t = listViewPhoto.SelectedIndex;
-                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[t];
-                ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource).RemoveAt(t);
+                int iSelectedIndex = listViewPhoto.SelectedIndex;
+                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[iSelectedIndex];
+                ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource).RemoveAt(iSelectedIndex);
                 // Refreshes the default view so the list reflects the removal immediately.
                 ICollectionView view = CollectionViewSource.GetDefaultView(listViewPhoto.ItemsSource);
                 view.Refresh();
