@@ -245,8 +245,7 @@ namespace aConverter
                 int j = items[i].Id;
                 switch (j)
                 {
-                    // 306, 272 and 305 are the ExifData ids for date/time, camera and software.
-                    case 306:
+                    case (int)ExifData.DateTime:
                         try
                         {
                             // EXIF date text has the form "YYYY:MM:DD HH:MM:SS", so splitting on
@@ -261,10 +260,10 @@ namespace aConverter
                             photoItem.FileCaptureDate = Encoding.Default.GetString(items[i].Value).Replace("\0", "");
                         }
                         break;
-                    case 272:
+                    case (int)ExifData.Camera:
                         photoItem.FileCamera = Encoding.Default.GetString(items[i].Value).Replace("\0", "");
                         break;
-                    case 305:
+                    case (int)ExifData.Software:
                         photoItem.FileSoftware = Encoding.Default.GetString(items[i].Value).Replace("\0", "");
                         break;
                     default:
