@@ -678,7 +678,7 @@ namespace aConverter
             // Value is the finished files times 100 plus the current file's value. With 4 files,
             // the 2nd at 50 gives 150 of 400, and 150 / 4 truncates to 37%.
             progConvertAll.Value = ((iSelectedCur - 1) * 100) + iProgressValue;
-            int iPercent = (int)(progConvertAll.Value / (int)iSelectedAll);
+            int iPercent = (int)(progConvertAll.Value / iSelectedAll);
             txtConvertAll.Text = iPercent + "%";
 
         }
