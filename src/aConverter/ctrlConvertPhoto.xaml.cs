@@ -225,12 +225,9 @@ namespace aConverter
         {
             for (int nCnt1 = 0; nCnt1 < items.Length; nCnt1++)
             {
-                int j = items[nCnt1].Id;
-                if (j == nPropertyId)
+                if (items[nCnt1].Id == nPropertyId)
                 {
-                    byte[] dst = items[nCnt1].Value;
-                    string sValue = Encoding.Default.GetString(dst).Replace("\0", "");
-                    return sValue;
+                    return Encoding.Default.GetString(items[nCnt1].Value).Replace("\0", "");
                 }
             }
             return null;
@@ -242,8 +239,7 @@ namespace aConverter
             DateTime dtTm;
             for (int i = 0; i < items.Length; i++)
             {
-                int j = items[i].Id;
-                switch (j)
+                switch (items[i].Id)
                 {
                     case (int)ExifData.DateTime:
                         try
@@ -349,8 +345,7 @@ namespace aConverter
 			    for (int i = 0;i < stdFiles.Length; i++)
 			    {
 				    string sExtension = stdFiles[i];
-				    int j = sExtension.LastIndexOf(@".");
-				    sExtension = sExtension.Remove(0, j + 1);
+				    sExtension = sExtension.Remove(0, sExtension.LastIndexOf(@".") + 1);
 				    // The dropped extension is lowercased before it is matched against the
 				    // lowercase filter text.
 				    if (stdFileFilter.Contains(sExtension.ToLower()))
@@ -390,9 +385,7 @@ namespace aConverter
 
         private Rect CalculateParameters()
         {
-            Rect rect = new Rect();
-
-            return rect;
+            return new Rect();
         }
 
         private void btnStartPhotoConvert_Click(object sender, RoutedEventArgs e)
@@ -715,8 +708,7 @@ namespace aConverter
 
                         oImgEnhancer.Process(oImgImage);
 
-                        uint aQuality = 100;
-                        oImgImage.SaveToFile(sCurConvertPath, theFormat, aQuality);
+                        oImgImage.SaveToFile(sCurConvertPath, theFormat, 100);
                     }
                     catch { }
                 }
