@@ -44,13 +44,13 @@ namespace aConverter
             string file_name = fileTarget.Name.Remove(fileTarget.Name.LastIndexOf("."));
             string fullpath = directory + file_name + fileTarget.Extension;
             System.IO.FileInfo new_file = new FileInfo(fullpath);
-            int num = 0;
+            int nSuffix = 0;
             // An existing file is never overwritten: if "photo.jpg" exists the target becomes
             // "photo 1.jpg", then "photo 2.jpg", and so on.
             while (new_file.Exists)
             {
-                num++;
-                fullpath = directory + file_name + ' ' + num + fileTarget.Extension;
+                nSuffix++;
+                fullpath = directory + file_name + ' ' + nSuffix + fileTarget.Extension;
                 new_file = new FileInfo(fullpath);
             }
 
