@@ -225,12 +225,9 @@ namespace aConverter
         {
             for (int nCnt1 = 0; nCnt1 < items.Length; nCnt1++)
             {
-                int j = items[nCnt1].Id;
-                if (j == nPropertyId)
+                if (items[nCnt1].Id == nPropertyId)
                 {
-                    byte[] dst = items[nCnt1].Value;
-                    string sValue = Encoding.Default.GetString(dst).Replace("\0", "");
-                    return sValue;
+                    return Encoding.Default.GetString(items[nCnt1].Value).Replace("\0", "");
                 }
             }
             return null;
@@ -242,11 +239,9 @@ namespace aConverter
             DateTime dtTm;
             for (int i = 0; i < items.Length; i++)
             {
-                int j = items[i].Id;
-                switch (j)
+                switch (items[i].Id)
                 {
-                    // 306, 272 and 305 are the ExifData ids for date/time, camera and software.
-                    case 306:
+                    case (int)ExifData.DateTime:
                         try
                         {
                             // EXIF date text has the form "YYYY:MM:DD HH:MM:SS", so splitting on
@@ -261,10 +256,10 @@ namespace aConverter
                             photoItem.FileCaptureDate = Encoding.Default.GetString(items[i].Value).Replace("\0", "");
                         }
                         break;
-                    case 272:
+                    case (int)ExifData.Camera:
                         photoItem.FileCamera = Encoding.Default.GetString(items[i].Value).Replace("\0", "");
                         break;
-                    case 305:
+                    case (int)ExifData.Software:
                         photoItem.FileSoftware = Encoding.Default.GetString(items[i].Value).Replace("\0", "");
                         break;
                     default:
@@ -349,12 +344,11 @@ namespace aConverter
 			    // add every dropped file with a supported extension to the list
 			    for (int i = 0;i < stdFiles.Length; i++)
 			    {
-				    string s = stdFiles[i];
-				    int j = s.LastIndexOf(@".");
-				    s = s.Remove(0, j + 1);
+				    string sExtension = stdFiles[i];
+				    sExtension = sExtension.Remove(0, sExtension.LastIndexOf(@".") + 1);
 				    // The dropped extension is lowercased before it is matched against the
 				    // lowercase filter text.
-				    if (stdFileFilter.Contains(s.ToLower()))
+				    if (stdFileFilter.Contains(sExtension.ToLower()))
 				    {
 					    PhotoFileListData.PhotoFileListItem photoItem = addImageFile(stdFiles[i]);
 					    if (photoItem != null)
@@ -378,22 +372,20 @@ namespace aConverter
             if (result != System.Windows.Forms.DialogResult.OK)
                 return;
 
-            string stdFile = dlg.SelectedPath;
+            string stdFolder = dlg.SelectedPath;
             // Same trailing-backslash rule as the constructor, since output names are appended
             // directly to this text.
-            string stdDir = stdFile.Remove(0, stdFile.Length - 1);
-            if (stdDir != @"\")
-                stdFile += @"\";
+            string sLastChar = stdFolder.Remove(0, stdFolder.Length - 1);
+            if (sLastChar != @"\")
+                stdFolder += @"\";
 
-            TextboxConvertPath.Text = stdFile;
-            btnTargetPath.ToolTip = stdFile;
+            TextboxConvertPath.Text = stdFolder;
+            btnTargetPath.ToolTip = stdFolder;
         }
 
         private Rect CalculateParameters()
         {
-            Rect rect = new Rect();
-
-            return rect;
+            return new Rect();
         }
 
         private void btnStartPhotoConvert_Click(object sender, RoutedEventArgs e)
@@ -403,10 +395,10 @@ namespace aConverter
             if (bConverting)
                 return;
 
-            int iSelected = listViewPhoto.Items.Count;
+            int iNumItems = listViewPhoto.Items.Count;
 
             // check is playlist empty
-            if (iSelected <= 0)
+            if (iNumItems <= 0)
             {
                 XmlNode oNodeMessage;
                 // User messages are read from aConverter.xml in the application directory; a
@@ -471,7 +463,7 @@ namespace aConverter
             bConvertCanceled = false;
             sCurConvertPath = null;
             // Counts all list entries, checked or not.
-            iListFileCount = iSelected;
+            iListFileCount = iNumItems;
             iCurConvertIndex = 0;
             for (int nCnt = 0; nCnt < listViewPhoto.Items.Count; nCnt++)
             {
@@ -679,7 +671,7 @@ namespace aConverter
             // Value is the finished files times 100 plus the current file's value. With 4 files,
             // the 2nd at 50 gives 150 of 400, and 150 / 4 truncates to 37%.
             progConvertAll.Value = ((iSelectedCur - 1) * 100) + iProgressValue;
-            int iPercent = (int)(progConvertAll.Value / (int)iSelectedAll);
+            int iPercent = (int)(progConvertAll.Value / iSelectedAll);
             txtConvertAll.Text = iPercent + "%";
 
         }
@@ -716,8 +708,7 @@ namespace aConverter
 
                         oImgEnhancer.Process(oImgImage);
 
-                        uint aQuality = 100;
-                        oImgImage.SaveToFile(sCurConvertPath, theFormat, aQuality);
+                        oImgImage.SaveToFile(sCurConvertPath, theFormat, 100);
                     }
                     catch { }
                 }
@@ -748,8 +739,8 @@ namespace aConverter
             }
             else
             {
-                int t = listViewPhoto.SelectedIndex;
-                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[t];
+                int iSelectedIndex = listViewPhoto.SelectedIndex;
+                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[iSelectedIndex];
 
                 // EXIF details are read once, on first request. A failed read leaves ExifLoaded
                 // false, so the next request tries again.
@@ -791,8 +782,8 @@ namespace aConverter
             }
             else
             {
-                int t = listViewPhoto.SelectedIndex;
-                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[t];
+                int iSelectedIndex = listViewPhoto.SelectedIndex;
+                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[iSelectedIndex];
 
                 // Everything before the last backslash is the containing folder.
                 string path = item.FileLink.Remove(item.FileLink.LastIndexOf(@"\"));
@@ -816,8 +807,8 @@ namespace aConverter
             }
             else
             {
-                int t = listViewPhoto.SelectedIndex;
-                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[t];
+                int iSelectedIndex = listViewPhoto.SelectedIndex;
+                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[iSelectedIndex];
                 item.IsSelected = true;
             }
         }
@@ -838,8 +829,8 @@ namespace aConverter
             }
             else
             {
-                int t = listViewPhoto.SelectedIndex;
-                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[t];
+                int iSelectedIndex = listViewPhoto.SelectedIndex;
+                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[iSelectedIndex];
                 item.IsSelected = false;
             }
         }
@@ -888,9 +879,9 @@ namespace aConverter
             }
             else
             {
-                int t = listViewPhoto.SelectedIndex;
-                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[t];
-                ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource).RemoveAt(t);
+                int iSelectedIndex = listViewPhoto.SelectedIndex;
+                PhotoFileListData.PhotoFileListItem item = ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource)[iSelectedIndex];
+                ((ObservableCollection<PhotoFileListData.PhotoFileListItem>)listViewPhoto.ItemsSource).RemoveAt(iSelectedIndex);
                 // Refreshes the default view so the list reflects the removal immediately.
                 ICollectionView view = CollectionViewSource.GetDefaultView(listViewPhoto.ItemsSource);
                 view.Refresh();
