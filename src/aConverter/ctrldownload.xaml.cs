@@ -59,7 +59,7 @@ namespace aConverter
             }
 
             TextboxTargetPath.Text = stdUserFolder;
-            btnTargetPath.ToolTip = (string)stdUserFolder;
+            btnTargetPath.ToolTip = stdUserFolder;
         }
 
         public void InitControl()
@@ -110,7 +110,7 @@ namespace aConverter
             }
 
             TextboxTargetPath.Text = sFolderName;
-            btnTargetPath.ToolTip = (string)sFolderName;
+            btnTargetPath.ToolTip = sFolderName;
         }
 
         private void btnAddLink_Click(object sender, RoutedEventArgs e)
@@ -263,7 +263,7 @@ namespace aConverter
             FlashVideo newFlashVideo = new FlashVideo();
             newFlashVideo.FileName = sTitle;
             newFlashVideo.InputUrl = sCurInputUrl;
-            newFlashVideo.FileLink = (string)flvFinder.sFLVVideoUrl;
+            newFlashVideo.FileLink = flvFinder.sFLVVideoUrl;
             newFlashVideo.FileExtension = flvFinder.FileExtension;
             newFlashVideo.IsSelected = true;
             newFlashVideo.ProgressValue = 0;
@@ -272,7 +272,7 @@ namespace aConverter
             // ItemsSource must be an ObservableCollection<FlashVideo>; any other type makes this
             // null.
             ObservableCollection<FlashVideo> videoList = listViewDownload.ItemsSource as ObservableCollection<FlashVideo>;
-            videoList.Add((FlashVideo)newFlashVideo);
+            videoList.Add(newFlashVideo);
 
             // start downloading immediatly ?
             if (mainWindow.ucSettings.checkBoxStartDownload.IsChecked == true)
