@@ -47,8 +47,8 @@ namespace aConverter
 
             stdUserFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             // Keeps only the last character, to test for a trailing backslash.
-            string sLastDigit = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
-            if (sLastDigit == "\\")
+            string sLastChar = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
+            if (sLastChar == "\\")
             {
                 stdUserFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }
@@ -103,8 +103,8 @@ namespace aConverter
             }
 
             string sFolderName = targetFolderDialog.SelectedPath;
-            string sLastDigit = sFolderName.Remove(0, sFolderName.Length - 1);
-            if (sLastDigit != "\\")
+            string sLastChar = sFolderName.Remove(0, sFolderName.Length - 1);
+            if (sLastChar != "\\")
             {
                 sFolderName = sFolderName + "\\";
             }
