@@ -38,10 +38,8 @@ namespace aConverter
             mainWindow = Application.Current.MainWindow as Window1;
 
             Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
-            Attribute asmAttr = System.Attribute.GetCustomAttribute(asm, typeof(AssemblyTitleAttribute));
-            AssemblyTitleAttribute asmTitle = (AssemblyTitleAttribute)asmAttr;
-            Attribute asmAttr2 = System.Attribute.GetCustomAttribute(asm, typeof(AssemblyCompanyAttribute));
-            AssemblyCompanyAttribute asmCompany = (AssemblyCompanyAttribute)asmAttr2;
+            AssemblyTitleAttribute asmTitle = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(asm, typeof(AssemblyTitleAttribute));
+            AssemblyCompanyAttribute asmCompany = (AssemblyCompanyAttribute)System.Attribute.GetCustomAttribute(asm, typeof(AssemblyCompanyAttribute));
             flvFinder.Init(asmCompany.Company, asmTitle.Title);
 
 
@@ -72,8 +70,7 @@ namespace aConverter
                 // stores the current folder as the first saved value.
                 using (Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sRegPath))
                 {
-                    string sPath = (string)Key.GetValue("Path");
-                    TextboxTargetPath.Text = sPath;
+                    TextboxTargetPath.Text = (string)Key.GetValue("Path");
                 }
             }
             catch
@@ -191,8 +188,7 @@ namespace aConverter
 
             try
             {
-                CFlvFinder.QueryResult result = flvFinder.GetVideoUrl(url);
-                if (result == CFlvFinder.QueryResult.OK)
+                if (flvFinder.GetVideoUrl(url) == CFlvFinder.QueryResult.OK)
                     bUrlFound = true;
                 else
                     bUrlFound = false;
@@ -291,8 +287,7 @@ namespace aConverter
             if (bDownloading)
                 return;
 
-            int nCount = listViewDownload.Items.Count;
-            if (nCount <= 0)
+            if (listViewDownload.Items.Count <= 0)
                 return;
 
             bDownloading = true;
@@ -306,8 +301,7 @@ namespace aConverter
 
             XmlElement myRoot = myDoc.DocumentElement;
 
-            DirectoryInfo dirInfos = new DirectoryInfo(TextboxTargetPath.Text);
-            if (!dirInfos.Exists)
+            if (!new DirectoryInfo(TextboxTargetPath.Text).Exists)
             {
                 XmlNode myMsg = myRoot.SelectSingleNode("/aConverter/Messages/@TXT_INVALID_PATH");
                 wndMessage msg = new wndMessage(myMsg.Value);
@@ -508,8 +502,7 @@ namespace aConverter
             if ((listViewDownload.SelectedIndex < 0) || (listViewDownload.SelectedIndex >= listViewDownload.Items.Count))
                 return;
 
-            int nCount = listViewDownload.Items.Count;
-            if (nCount == 0)
+            if (listViewDownload.Items.Count == 0)
                 return;
 
             int nIndex = listViewDownload.SelectedIndex;
@@ -527,8 +520,7 @@ namespace aConverter
             if ((listViewDownload.SelectedIndex < 0) || (listViewDownload.SelectedIndex >= listViewDownload.Items.Count))
                 return;
 
-            int nCount = listViewDownload.Items.Count;
-            if (nCount == 0)
+            if (listViewDownload.Items.Count == 0)
                 return;
 
             int nIndex = listViewDownload.SelectedIndex;
@@ -574,8 +566,7 @@ namespace aConverter
             if ((listViewDownload.SelectedIndex < 0) || (listViewDownload.SelectedIndex >= listViewDownload.Items.Count))
                 return;
 
-            int nCount = listViewDownload.Items.Count;
-            if (nCount == 0)
+            if (listViewDownload.Items.Count == 0)
                 return;
 
             int nIndex = listViewDownload.SelectedIndex;
@@ -596,8 +587,7 @@ namespace aConverter
 
         private void menuDeleteAll_Click(object sender, RoutedEventArgs e)
         {
-            int nCount = listViewDownload.Items.Count;
-            if (nCount == 0)
+            if (listViewDownload.Items.Count == 0)
                 return;
 
             // A running transfer is cancelled before the list is cleared; the client of a finished
