@@ -355,11 +355,11 @@ namespace aConverter
 
             if (ePortal == ePORTAL_TYPE.BLIPTV)
             {
-                GroupSeperator.GSUserControl br = new GroupSeperator.GSUserControl();
-                br.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoBlipTv.png"));
-                br.PortalName = "bliptv";
-                SearchResultList.Items.Add(br);
-                br.Width = SearchResultList.Width;
+                GroupSeperator.GSUserControl ucHeader = new GroupSeperator.GSUserControl();
+                ucHeader.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoBlipTv.png"));
+                ucHeader.PortalName = "bliptv";
+                SearchResultList.Items.Add(ucHeader);
+                ucHeader.Width = SearchResultList.Width;
 
                 if (false == mainWindow.PortalChecker.search_BlipTV)
                 {
@@ -376,11 +376,11 @@ namespace aConverter
 
             if (ePortal == ePORTAL_TYPE.CLIPFISH)
             {
-                GroupSeperator.GSUserControl br = new GroupSeperator.GSUserControl();
-                br.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoClipfish.png"));
-                br.PortalName = "clipfish";
-                SearchResultList.Items.Add(br);
-                br.Width = SearchResultList.Width;
+                GroupSeperator.GSUserControl ucHeader = new GroupSeperator.GSUserControl();
+                ucHeader.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoClipfish.png"));
+                ucHeader.PortalName = "clipfish";
+                SearchResultList.Items.Add(ucHeader);
+                ucHeader.Width = SearchResultList.Width;
 
                 if (false == mainWindow.PortalChecker.search_Clipfish)
                 {
@@ -397,11 +397,11 @@ namespace aConverter
 
             if (ePortal == ePORTAL_TYPE.DAILYMOTION)
             {
-                GroupSeperator.GSUserControl br = new GroupSeperator.GSUserControl();
-                br.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoDailymotion.png"));
-                br.PortalName = "dailymotion";
-                SearchResultList.Items.Add(br);
-                br.Width = SearchResultList.Width;
+                GroupSeperator.GSUserControl ucHeader = new GroupSeperator.GSUserControl();
+                ucHeader.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoDailymotion.png"));
+                ucHeader.PortalName = "dailymotion";
+                SearchResultList.Items.Add(ucHeader);
+                ucHeader.Width = SearchResultList.Width;
 
                 if (false == mainWindow.PortalChecker.search_Dailymotion)
                 {
@@ -418,11 +418,11 @@ namespace aConverter
 
             if (ePortal == ePORTAL_TYPE.GOOGLEVIDEO)
             {
-                GroupSeperator.GSUserControl br = new GroupSeperator.GSUserControl();
-                br.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoGoogle.png"));
-                br.PortalName = "googlevideo";
-                SearchResultList.Items.Add(br);
-                br.Width = SearchResultList.Width;
+                GroupSeperator.GSUserControl ucHeader = new GroupSeperator.GSUserControl();
+                ucHeader.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoGoogle.png"));
+                ucHeader.PortalName = "googlevideo";
+                SearchResultList.Items.Add(ucHeader);
+                ucHeader.Width = SearchResultList.Width;
 
                 if (false == mainWindow.PortalChecker.search_GoogleVideo)
                 {
@@ -439,11 +439,11 @@ namespace aConverter
 
             if (ePortal == ePORTAL_TYPE.IFILM)
             {
-                GroupSeperator.GSUserControl br = new GroupSeperator.GSUserControl();
-                br.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoiFilm.png"));
-                br.PortalName = "ifilm";
-                SearchResultList.Items.Add(br);
-                br.Width = SearchResultList.Width;
+                GroupSeperator.GSUserControl ucHeader = new GroupSeperator.GSUserControl();
+                ucHeader.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoiFilm.png"));
+                ucHeader.PortalName = "ifilm";
+                SearchResultList.Items.Add(ucHeader);
+                ucHeader.Width = SearchResultList.Width;
 
                 if (false == mainWindow.PortalChecker.search_iFilm)
                 {
@@ -460,11 +460,11 @@ namespace aConverter
 
             if (ePortal == ePORTAL_TYPE.METACAFE)
             {
-                GroupSeperator.GSUserControl br = new GroupSeperator.GSUserControl();
-                br.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoMetacafe.png"));
-                br.PortalName = "Metacafe";
-                SearchResultList.Items.Add(br);
-                br.Width = SearchResultList.Width;
+                GroupSeperator.GSUserControl ucHeader = new GroupSeperator.GSUserControl();
+                ucHeader.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoMetacafe.png"));
+                ucHeader.PortalName = "Metacafe";
+                SearchResultList.Items.Add(ucHeader);
+                ucHeader.Width = SearchResultList.Width;
 
                 if (false == mainWindow.PortalChecker.search_Metacafe)
                 {
@@ -481,11 +481,11 @@ namespace aConverter
 
             if (ePortal == ePORTAL_TYPE.MYSPACE)
             {
-                GroupSeperator.GSUserControl br = new GroupSeperator.GSUserControl();
-                br.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoMySpace.png"));
-                br.PortalName = "MySpace";
-                SearchResultList.Items.Add(br);
-                br.Width = SearchResultList.Width;
+                GroupSeperator.GSUserControl ucHeader = new GroupSeperator.GSUserControl();
+                ucHeader.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoMySpace.png"));
+                ucHeader.PortalName = "MySpace";
+                SearchResultList.Items.Add(ucHeader);
+                ucHeader.Width = SearchResultList.Width;
 
                 if (false == mainWindow.PortalChecker.search_Vimeo)
                 {
@@ -502,11 +502,11 @@ namespace aConverter
 
             if (ePortal == ePORTAL_TYPE.MYVIDEO)
             {
-                GroupSeperator.GSUserControl br = new GroupSeperator.GSUserControl();
-                br.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoMyVideo.png"));
-                br.PortalName = "myvideo";
-                SearchResultList.Items.Add(br);
-                br.Width = SearchResultList.Width;
+                GroupSeperator.GSUserControl ucHeader = new GroupSeperator.GSUserControl();
+                ucHeader.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoMyVideo.png"));
+                ucHeader.PortalName = "myvideo";
+                SearchResultList.Items.Add(ucHeader);
+                ucHeader.Width = SearchResultList.Width;
 
                 if (false == mainWindow.PortalChecker.search_MyVideo)
                 {
@@ -523,11 +523,11 @@ namespace aConverter
 
             if (ePortal == ePORTAL_TYPE.SEVENLOAD)
             {
-                GroupSeperator.GSUserControl br = new GroupSeperator.GSUserControl();
-                br.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoSevenLoad.png"));
-                br.PortalName = "sevenload";
-                SearchResultList.Items.Add(br);
-                br.Width = SearchResultList.Width;
+                GroupSeperator.GSUserControl ucHeader = new GroupSeperator.GSUserControl();
+                ucHeader.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoSevenLoad.png"));
+                ucHeader.PortalName = "sevenload";
+                SearchResultList.Items.Add(ucHeader);
+                ucHeader.Width = SearchResultList.Width;
 
                 if (false == mainWindow.PortalChecker.search_Sevenload)
                 {
@@ -544,11 +544,11 @@ namespace aConverter
 
             if (ePortal == ePORTAL_TYPE.YAHOO)
             {
-                GroupSeperator.GSUserControl br = new GroupSeperator.GSUserControl();
-                br.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoYahoo.png"));
-                br.PortalName = "Yahoo";
-                SearchResultList.Items.Add(br);
-                br.Width = SearchResultList.Width;
+                GroupSeperator.GSUserControl ucHeader = new GroupSeperator.GSUserControl();
+                ucHeader.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoYahoo.png"));
+                ucHeader.PortalName = "Yahoo";
+                SearchResultList.Items.Add(ucHeader);
+                ucHeader.Width = SearchResultList.Width;
 
                 if (false == mainWindow.PortalChecker.search_Yahoo)
                 {
@@ -565,11 +565,11 @@ namespace aConverter
 
             if (ePortal == ePORTAL_TYPE.YOUTUBE)
             {
-                GroupSeperator.GSUserControl br = new GroupSeperator.GSUserControl();
-                br.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoYouTube.png"));
-                br.PortalName = "youtube";
-                SearchResultList.Items.Add(br);
-                br.Width = SearchResultList.Width;
+                GroupSeperator.GSUserControl ucHeader = new GroupSeperator.GSUserControl();
+                ucHeader.GroupSeperatorImage.Source = new BitmapImage(new Uri("pack://application:,,,/Images/Logos/smallLogoYouTube.png"));
+                ucHeader.PortalName = "youtube";
+                SearchResultList.Items.Add(ucHeader);
+                ucHeader.Width = SearchResultList.Width;
 
                 if (false == mainWindow.PortalChecker.search_YouTube)
                 {
@@ -586,28 +586,28 @@ namespace aConverter
 
             for (int i = 0; i < vpItemsPerPortal; i++)
             {
-                ThumbContainer.UserControl1 c = new ThumbContainer.UserControl1();
-                c.MovieLabel.Text = vpLookupSite.titles[i];
+                ThumbContainer.UserControl1 ucThumb = new ThumbContainer.UserControl1();
+                ucThumb.MovieLabel.Text = vpLookupSite.titles[i];
 
                 try
                 {
                     nodeNoResults = root.SelectSingleNode("/aConverter/Search/@ITEM_DURATION");
-                    c.MovieDuration.Text = nodeNoResults.Value + " " + vpLookupSite.sPlayTimes[i];
+                    ucThumb.MovieDuration.Text = nodeNoResults.Value + " " + vpLookupSite.sPlayTimes[i];
                     nodeNoResults = root.SelectSingleNode("/aConverter/Search/@ITEM_VIEWS");
-                    c.MovieViews.Text = nodeNoResults.Value + " " + vpLookupSite.sViews[i];
+                    ucThumb.MovieViews.Text = nodeNoResults.Value + " " + vpLookupSite.sViews[i];
                     nodeNoResults = root.SelectSingleNode("/aConverter/Search/@ITEM_RATING");
-                    c.MovieRating.Text = nodeNoResults.Value + " " + vpLookupSite.sRatings[i];
+                    ucThumb.MovieRating.Text = nodeNoResults.Value + " " + vpLookupSite.sRatings[i];
                 }
                 catch {}
 
                 try
                 {
-                    c.MovieThumb.Source = new BitmapImage(new Uri (vpLookupSite.simages[i]));
+                    ucThumb.MovieThumb.Source = new BitmapImage(new Uri (vpLookupSite.simages[i]));
                 }
                 catch {}
-                c.FileLink = vpLookupSite.links[i];
-                c.EmbeddedLink = vpLookupSite.sEmbeddedPlayer[i];
-                SearchResultList.Items.Add(c);
+                ucThumb.FileLink = vpLookupSite.links[i];
+                ucThumb.EmbeddedLink = vpLookupSite.sEmbeddedPlayer[i];
+                SearchResultList.Items.Add(ucThumb);
             }
 
             if (false == bNotSearchable)
