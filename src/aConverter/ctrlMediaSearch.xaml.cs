@@ -659,8 +659,7 @@ namespace aConverter
                 return;
             }
 
-            int iNumItems = SearchResultList.Items.Count;
-            if (0 == iNumItems)
+            if (0 == SearchResultList.Items.Count)
             {
                 return;
             }
@@ -687,9 +686,7 @@ namespace aConverter
             string LEADHTML = "<html>\r\n<head>\r\n<title>MyTube</title>\r\n<style type=\"text/css\">html,body{overflow:auto;margin:0}</style>\r\n</head>\r\n<body bgcolor=\"#B7C0C7\">\r\n<!-- saved from url=(0014)about:internet -->";
             string TAILHTML = "</body>\r\n</html>";
 
-            string webString = LEADHTML + "\r\n" + sEmbeddedPlayer + "\r\n" + TAILHTML;
-
-            browser.DocumentText = webString;
+            browser.DocumentText = LEADHTML + "\r\n" + sEmbeddedPlayer + "\r\n" + TAILHTML;
 
             host = new WindowsFormsHost();
             host.Child = browser;
@@ -720,8 +717,7 @@ namespace aConverter
                 return;
             }
 
-            int iNumItems = SearchResultList.Items.Count;
-            if (0 == iNumItems)
+            if (0 == SearchResultList.Items.Count)
             {
                 return;
             }
@@ -752,8 +748,7 @@ namespace aConverter
                 return;
             }
 
-            int iNumItems = SearchResultList.Items.Count;
-            if (0 == iNumItems)
+            if (0 == SearchResultList.Items.Count)
             {
                 return;
             }
@@ -784,8 +779,7 @@ namespace aConverter
                 return;
             }
 
-            int iNumItems = SearchResultList.Items.Count;
-            if (0 == iNumItems)
+            if (0 == SearchResultList.Items.Count)
             {
                 return;
             }
@@ -821,8 +815,7 @@ namespace aConverter
                 return;
             }
 
-            int iNumItems = SearchResultList.Items.Count;
-            if (0 == iNumItems)
+            if (0 == SearchResultList.Items.Count)
             {
                 return;
             }
