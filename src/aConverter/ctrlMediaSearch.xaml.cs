@@ -832,11 +832,11 @@ namespace aConverter
                 return;
             }
 
-            System.Diagnostics.Process pHelp = new System.Diagnostics.Process();
+            System.Diagnostics.Process pBrowser = new System.Diagnostics.Process();
 
-            pHelp.StartInfo.FileName = webUri.AbsoluteUri;
+            pBrowser.StartInfo.FileName = webUri.AbsoluteUri;
 
-            try { pHelp.Start(); }
+            try { pBrowser.Start(); }
 
             catch { };
             return;
