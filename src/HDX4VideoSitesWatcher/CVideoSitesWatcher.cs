@@ -73,8 +73,7 @@ namespace HDX4VideoSitesWatcher
 		    System.Xml.XmlTextReader reader = null;
 		    try
 			{
-				System.IO.FileInfo fi = new System.IO.FileInfo(dlPath);
-				if (fi.Exists)
+				if (new System.IO.FileInfo(dlPath).Exists)
 				{
 					reader = new System.Xml.XmlTextReader(dlPath);
 					// No resolver and ignored DTDs keep the downloaded file from making the reader
@@ -84,13 +83,10 @@ namespace HDX4VideoSitesWatcher
 					string name = "";
 					bool searchable = false;
 					bool downloadable = false;
-					int pos = 0;
 					while (reader.Read())
 					{
 						if ((reader.NodeType == System.Xml.XmlNodeType.Element) && (reader.Name == "Portal"))
 						{
-							int attribCount = reader.AttributeCount;
-
 							reader.MoveToAttribute("PORTAL_ID");
 							string id = reader.ReadContentAsString();
 
@@ -206,7 +202,6 @@ namespace HDX4VideoSitesWatcher
 								load_YouTube = downloadable;
 								fixDate_YouTube  = dateTime;
 							}
-							pos++;
 						}
 					}
 					reader.Close();
@@ -228,8 +223,7 @@ namespace HDX4VideoSitesWatcher
 			System.Xml.XmlTextReader reader = null;
 			try
 			{
-				System.IO.FileInfo fi = new System.IO.FileInfo(dlPath);
-				if (fi.Exists)
+				if (new System.IO.FileInfo(dlPath).Exists)
 				{
 					reader = new System.Xml.XmlTextReader(dlPath);
 					reader.XmlResolver = null;
@@ -237,13 +231,10 @@ namespace HDX4VideoSitesWatcher
 					string name = "";
 					bool searchable = false;
 					bool downloadable = false;
-					int pos = 0;
 					while (reader.Read())
 					{
 						if ((reader.NodeType == System.Xml.XmlNodeType.Element) && (reader.Name == "Portal"))
 						{
-							int attribCount = reader.AttributeCount;
-
 							reader.MoveToAttribute("PORTAL_ID");
 							string id = reader.ReadContentAsString();
 
@@ -322,7 +313,6 @@ namespace HDX4VideoSitesWatcher
 								search_YouTube = searchable;
 								load_YouTube = downloadable;
 							}
-							pos++;
 						}
 					}
 					reader.Close();
