@@ -105,13 +105,13 @@ namespace HDX4VideoSitesWatcher
 							// The fix date is read only when a portal lacks search or download.
 							// Otherwise, or when PORTAL_FIXDATE is missing or does not parse, the
 							// current time is stored.
-							DateTime dateTime = DateTime.Now;
+							DateTime dtFixDate = DateTime.Now;
 							if (!searchable || !downloadable)
 							{
 								reader.MoveToAttribute("PORTAL_FIXDATE");
 								try
 								{
-									dateTime = reader.ReadContentAsDateTime();
+									dtFixDate = reader.ReadContentAsDateTime();
 								}
 								catch
 								{
@@ -123,84 +123,84 @@ namespace HDX4VideoSitesWatcher
 							// "google" and "youtube" goes to Google, "spike" counts as iFilm, and
 							// names matching no branch are ignored. The same chain is repeated in
 							// the Is... and GetFixDate methods, so keep all copies in step.
-							string sTempName = name.ToLower();
-							if (sTempName.Contains("blip"))
+							string sLowerName = name.ToLower();
+							if (sLowerName.Contains("blip"))
 							{
 								search_BlipTV = searchable;
 								load_BlipTV = downloadable;
-								fixDate_BlipTV = dateTime;
+								fixDate_BlipTV = dtFixDate;
 							}
-							else if (sTempName.Contains("clipfish"))
+							else if (sLowerName.Contains("clipfish"))
 							{
 								search_Clipfish = searchable;
 								load_Clipfish = downloadable;
-								fixDate_Clipfish = dateTime;
+								fixDate_Clipfish = dtFixDate;
 							}
-							else if (sTempName.Contains("dailymotion"))
+							else if (sLowerName.Contains("dailymotion"))
 							{
 								search_Dailymotion = searchable;
 								load_Dailymotion = downloadable;
-								fixDate_DailyMotion = dateTime;
+								fixDate_DailyMotion = dtFixDate;
 							}
-							else if (sTempName.Contains("google"))
+							else if (sLowerName.Contains("google"))
 							{
 								search_GoogleVideo = searchable;
 								load_GoogleVideo = downloadable;
-								fixDate_GoogleVideo  = dateTime;
+								fixDate_GoogleVideo  = dtFixDate;
 							}
-							else if (sTempName.Contains("ifilm") || sTempName.Contains("spike"))
+							else if (sLowerName.Contains("ifilm") || sLowerName.Contains("spike"))
 							{
 								search_iFilm = searchable;
 								load_iFilm = downloadable;
-								fixDate_iFilm = dateTime;
+								fixDate_iFilm = dtFixDate;
 							}
-							else if (sTempName.Contains("metacafe"))
+							else if (sLowerName.Contains("metacafe"))
 							{
 								search_Metacafe = searchable;
 								load_Metacafe = downloadable;
-								fixDate_Metacafe = dateTime;
+								fixDate_Metacafe = dtFixDate;
 							}
-							else if (sTempName.Contains("myspace"))
+							else if (sLowerName.Contains("myspace"))
 							{
 								search_MySpace = searchable;
 								load_MySpace = downloadable;
-								fixDate_MySpace  = dateTime;
+								fixDate_MySpace  = dtFixDate;
 							}
-							else if (sTempName.Contains("vimeo"))
+							else if (sLowerName.Contains("vimeo"))
 							{
 								search_Vimeo = searchable;
 								load_Vimeo = downloadable;
-								fixDate_Vimeo  = dateTime;
+								fixDate_Vimeo  = dtFixDate;
 							}
-							else if (sTempName.Contains("myvideo"))
+							else if (sLowerName.Contains("myvideo"))
 							{
 								search_MyVideo = searchable;
 								load_MyVideo = downloadable;
-								fixDate_MyVideo  = dateTime;
+								fixDate_MyVideo  = dtFixDate;
 							}
-							else if (sTempName.Contains("nico"))
+							else if (sLowerName.Contains("nico"))
 							{
 								search_NicoVideo = searchable;
 								load_NicoVideo = downloadable;
-								fixDate_NicoVideo  = dateTime;
+								fixDate_NicoVideo  = dtFixDate;
 							}
-							else if (sTempName.Contains("sevenload"))
+							else if (sLowerName.Contains("sevenload"))
 							{
 								search_Sevenload = searchable;
 								load_Sevenload = downloadable;
-								fixDate_Sevenload = dateTime;
+								fixDate_Sevenload = dtFixDate;
 							}
-							else if (sTempName.Contains("yahoo"))
+							else if (sLowerName.Contains("yahoo"))
 							{
 								search_Yahoo = searchable;
 								load_Yahoo = downloadable;
-								fixDate_Yahoo  = dateTime;
+								fixDate_Yahoo  = dtFixDate;
 							}
-							else if (sTempName.Contains("youtube"))
+							else if (sLowerName.Contains("youtube"))
 							{
 								search_YouTube = searchable;
 								load_YouTube = downloadable;
-								fixDate_YouTube  = dateTime;
+								fixDate_YouTube  = dtFixDate;
 							}
 						}
 					}
@@ -247,68 +247,68 @@ namespace HDX4VideoSitesWatcher
 							reader.MoveToAttribute("PORTAL_DOWNLOADABLE");
 							downloadable = reader.ReadContentAsBoolean();
 							
-							string sTempName = name.ToLower();
-							if (sTempName.Contains("blip"))
+							string sLowerName = name.ToLower();
+							if (sLowerName.Contains("blip"))
 							{
 								search_BlipTV = searchable;
 								load_BlipTV = downloadable;
 							}
-							else if (sTempName.Contains("clipfish"))
+							else if (sLowerName.Contains("clipfish"))
 							{
 								search_Clipfish = searchable;
 								load_Clipfish = downloadable;
 							}
-							else if (sTempName.Contains("dailymotion"))
+							else if (sLowerName.Contains("dailymotion"))
 							{
 								search_Dailymotion = searchable;
 								load_Dailymotion = downloadable;
 							}
-							else if (sTempName.Contains("google"))
+							else if (sLowerName.Contains("google"))
 							{
 								search_GoogleVideo = searchable;
 								load_GoogleVideo = downloadable;
 							}
-							else if (sTempName.Contains("ifilm") || sTempName.Contains("spike"))
+							else if (sLowerName.Contains("ifilm") || sLowerName.Contains("spike"))
 							{
 								search_iFilm = searchable;
 								load_iFilm = downloadable;
 							}
-							else if (sTempName.Contains("metacafe"))
+							else if (sLowerName.Contains("metacafe"))
 							{
 								search_Metacafe = searchable;
 								load_Metacafe = downloadable;
 							}
-							else if (sTempName.Contains("myspace"))
+							else if (sLowerName.Contains("myspace"))
 							{
 								search_MySpace = searchable;
 								load_MySpace = downloadable;
 							}
-							else if (sTempName.Contains("vimeo"))
+							else if (sLowerName.Contains("vimeo"))
 							{
 								search_Vimeo = searchable;
 								load_Vimeo = downloadable;
 							}
-							else if (sTempName.Contains("myvideo"))
+							else if (sLowerName.Contains("myvideo"))
 							{
 								search_MyVideo = searchable;
 								load_MyVideo = downloadable;
 							}
-							else if (sTempName.Contains("nico"))
+							else if (sLowerName.Contains("nico"))
 							{
 								search_NicoVideo = searchable;
 								load_NicoVideo = downloadable;
 							}
-							else if (sTempName.Contains("sevenload"))
+							else if (sLowerName.Contains("sevenload"))
 							{
 								search_Sevenload = searchable;
 								load_Sevenload = downloadable;
 							}
-							else if (sTempName.Contains("yahoo"))
+							else if (sLowerName.Contains("yahoo"))
 							{
 								search_Yahoo = searchable;
 								load_Yahoo = downloadable;
 							}
-							else if (sTempName.Contains("youtube"))
+							else if (sLowerName.Contains("youtube"))
 							{
 								search_YouTube = searchable;
 								load_YouTube = downloadable;
@@ -331,32 +331,32 @@ namespace HDX4VideoSitesWatcher
 		/// </summary>
 		public bool IsPortalSearchable(string portalname)
 		{
-			string sTempName = portalname.ToLower();
-			if (sTempName.Contains("blip"))
+			string sLowerName = portalname.ToLower();
+			if (sLowerName.Contains("blip"))
 				return search_BlipTV;
-			else if (sTempName.Contains("clipfish"))
+			else if (sLowerName.Contains("clipfish"))
 				return search_Clipfish;
-			else if (sTempName.Contains("dailymotion"))
+			else if (sLowerName.Contains("dailymotion"))
 				return search_Dailymotion;
-			else if (sTempName.Contains("google"))
+			else if (sLowerName.Contains("google"))
 				return search_GoogleVideo;
-			else if (sTempName.Contains("ifilm") || sTempName.Contains("spike"))
+			else if (sLowerName.Contains("ifilm") || sLowerName.Contains("spike"))
 				return search_iFilm;
-			else if (sTempName.Contains("metacafe"))
+			else if (sLowerName.Contains("metacafe"))
 				return search_Metacafe;
-			else if (sTempName.Contains("myspace"))
+			else if (sLowerName.Contains("myspace"))
 				return search_MySpace;
-			else if (sTempName.Contains("vimeo"))
+			else if (sLowerName.Contains("vimeo"))
 				return search_Vimeo;
-			else if (sTempName.Contains("myvideo"))
+			else if (sLowerName.Contains("myvideo"))
 				return search_MyVideo;
-			else if (sTempName.Contains("nico"))
+			else if (sLowerName.Contains("nico"))
 				return search_NicoVideo;
-			else if (sTempName.Contains("sevenload"))
+			else if (sLowerName.Contains("sevenload"))
 				return search_Sevenload;
-			else if (sTempName.Contains("yahoo"))
+			else if (sLowerName.Contains("yahoo"))
 				return search_Yahoo;
-			else if (sTempName.Contains("youtube"))
+			else if (sLowerName.Contains("youtube"))
 				return search_YouTube;
 			return false;		
 		}
@@ -388,32 +388,32 @@ namespace HDX4VideoSitesWatcher
 		
 		public bool IsPortalDownloadable(string portalname)
 		{
-			string sTempName = portalname.ToLower();
-			if (sTempName.Contains("blip"))
+			string sLowerName = portalname.ToLower();
+			if (sLowerName.Contains("blip"))
 				return load_BlipTV;
-			else if (sTempName.Contains("clipfish"))
+			else if (sLowerName.Contains("clipfish"))
 				return load_Clipfish;
-			else if (sTempName.Contains("dailymotion"))
+			else if (sLowerName.Contains("dailymotion"))
 				return load_Dailymotion;
-			else if (sTempName.Contains("google"))
+			else if (sLowerName.Contains("google"))
 				return load_GoogleVideo;
-			else if (sTempName.Contains("ifilm") || sTempName.Contains("spike"))
+			else if (sLowerName.Contains("ifilm") || sLowerName.Contains("spike"))
 				return load_iFilm;
-			else if (sTempName.Contains("metacafe"))
+			else if (sLowerName.Contains("metacafe"))
 				return load_Metacafe;
-			else if (sTempName.Contains("myspace"))
+			else if (sLowerName.Contains("myspace"))
 				return load_MySpace;
-			else if (sTempName.Contains("vimeo"))
+			else if (sLowerName.Contains("vimeo"))
 				return load_Vimeo;
-			else if (sTempName.Contains("myvideo"))
+			else if (sLowerName.Contains("myvideo"))
 				return load_MyVideo;
-			else if (sTempName.Contains("nico"))
+			else if (sLowerName.Contains("nico"))
 				return load_NicoVideo;
-			else if (sTempName.Contains("sevenload"))
+			else if (sLowerName.Contains("sevenload"))
 				return load_Sevenload;
-			else if (sTempName.Contains("yahoo"))
+			else if (sLowerName.Contains("yahoo"))
 				return load_Yahoo;
-			else if (sTempName.Contains("youtube"))
+			else if (sLowerName.Contains("youtube"))
 				return load_YouTube;
 			return false;		
 		}
@@ -424,32 +424,32 @@ namespace HDX4VideoSitesWatcher
 		/// </summary>
 		public DateTime GetFixDate(string portalname)
 		{
-			string sTempName = portalname.ToLower();
-			if (sTempName.Contains("blip"))
+			string sLowerName = portalname.ToLower();
+			if (sLowerName.Contains("blip"))
 				return fixDate_BlipTV;
-			else if (sTempName.Contains("clipfish"))
+			else if (sLowerName.Contains("clipfish"))
 				return fixDate_Clipfish;
-			else if (sTempName.Contains("dailymotion"))
+			else if (sLowerName.Contains("dailymotion"))
 				return fixDate_DailyMotion;
-			else if (sTempName.Contains("google"))
+			else if (sLowerName.Contains("google"))
 				return fixDate_GoogleVideo;
-			else if (sTempName.Contains("ifilm") || sTempName.Contains("spike"))
+			else if (sLowerName.Contains("ifilm") || sLowerName.Contains("spike"))
 				return fixDate_iFilm;
-			else if (sTempName.Contains("metacafe"))
+			else if (sLowerName.Contains("metacafe"))
 				return fixDate_Metacafe;
-			else if (sTempName.Contains("myspace"))
+			else if (sLowerName.Contains("myspace"))
 				return fixDate_MySpace;
-			else if (sTempName.Contains("vimeo"))
+			else if (sLowerName.Contains("vimeo"))
 				return fixDate_Vimeo;
-			else if (sTempName.Contains("myvideo"))
+			else if (sLowerName.Contains("myvideo"))
 				return fixDate_MyVideo;
-			else if (sTempName.Contains("nico"))
+			else if (sLowerName.Contains("nico"))
 				return fixDate_NicoVideo;
-			else if (sTempName.Contains("sevenload"))
+			else if (sLowerName.Contains("sevenload"))
 				return fixDate_Sevenload;
-			else if (sTempName.Contains("yahoo"))
+			else if (sLowerName.Contains("yahoo"))
 				return fixDate_Yahoo;
-			else if (sTempName.Contains("youtube"))
+			else if (sLowerName.Contains("youtube"))
 				return fixDate_YouTube;
 			return DateTime.Now;		
 		}
