@@ -38,17 +38,15 @@ namespace aConverter
             mainWindow = Application.Current.MainWindow as Window1;
 
             Assembly asm = System.Reflection.Assembly.GetExecutingAssembly();
-            Attribute asmAttr = System.Attribute.GetCustomAttribute(asm, typeof(AssemblyTitleAttribute));
-            AssemblyTitleAttribute asmTitle = (AssemblyTitleAttribute)asmAttr;
-            Attribute asmAttr2 = System.Attribute.GetCustomAttribute(asm, typeof(AssemblyCompanyAttribute));
-            AssemblyCompanyAttribute asmCompany = (AssemblyCompanyAttribute)asmAttr2;
+            AssemblyTitleAttribute asmTitle = (AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(asm, typeof(AssemblyTitleAttribute));
+            AssemblyCompanyAttribute asmCompany = (AssemblyCompanyAttribute)System.Attribute.GetCustomAttribute(asm, typeof(AssemblyCompanyAttribute));
             flvFinder.Init(asmCompany.Company, asmTitle.Title);
 
 
             stdUserFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             // Keeps only the last character, to test for a trailing backslash.
-            string sLastDigit = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
-            if (sLastDigit == "\\")
+            string sLastChar = stdUserFolder.Remove(0, stdUserFolder.Length - 1);
+            if (sLastChar == "\\")
             {
                 stdUserFolder = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
             }
@@ -59,7 +57,7 @@ namespace aConverter
             }
 
             TextboxTargetPath.Text = stdUserFolder;
-            btnTargetPath.ToolTip = (string)stdUserFolder;
+            btnTargetPath.ToolTip = stdUserFolder;
         }
 
         public void InitControl()
@@ -72,8 +70,7 @@ namespace aConverter
                 // stores the current folder as the first saved value.
                 using (Microsoft.Win32.RegistryKey Key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(sRegPath))
                 {
-                    string sPath = (string)Key.GetValue("Path");
-                    TextboxTargetPath.Text = sPath;
+                    TextboxTargetPath.Text = (string)Key.GetValue("Path");
                 }
             }
             catch
@@ -103,14 +100,14 @@ namespace aConverter
             }
 
             string sFolderName = targetFolderDialog.SelectedPath;
-            string sLastDigit = sFolderName.Remove(0, sFolderName.Length - 1);
-            if (sLastDigit != "\\")
+            string sLastChar = sFolderName.Remove(0, sFolderName.Length - 1);
+            if (sLastChar != "\\")
             {
                 sFolderName = sFolderName + "\\";
             }
 
             TextboxTargetPath.Text = sFolderName;
-            btnTargetPath.ToolTip = (string)sFolderName;
+            btnTargetPath.ToolTip = sFolderName;
         }
 
         private void btnAddLink_Click(object sender, RoutedEventArgs e)
@@ -191,8 +188,7 @@ namespace aConverter
 
             try
             {
-                CFlvFinder.QueryResult result = flvFinder.GetVideoUrl(url);
-                if (result == CFlvFinder.QueryResult.OK)
+                if (flvFinder.GetVideoUrl(url) == CFlvFinder.QueryResult.OK)
                     bUrlFound = true;
                 else
                     bUrlFound = false;
@@ -263,7 +259,7 @@ namespace aConverter
             FlashVideo newFlashVideo = new FlashVideo();
             newFlashVideo.FileName = sTitle;
             newFlashVideo.InputUrl = sCurInputUrl;
-            newFlashVideo.FileLink = (string)flvFinder.sFLVVideoUrl;
+            newFlashVideo.FileLink = flvFinder.sFLVVideoUrl;
             newFlashVideo.FileExtension = flvFinder.FileExtension;
             newFlashVideo.IsSelected = true;
             newFlashVideo.ProgressValue = 0;
@@ -272,7 +268,7 @@ namespace aConverter
             // ItemsSource must be an ObservableCollection<FlashVideo>; any other type makes this
             // null.
             ObservableCollection<FlashVideo> videoList = listViewDownload.ItemsSource as ObservableCollection<FlashVideo>;
-            videoList.Add((FlashVideo)newFlashVideo);
+            videoList.Add(newFlashVideo);
 
             // start downloading immediatly ?
             if (mainWindow.ucSettings.checkBoxStartDownload.IsChecked == true)
@@ -291,8 +287,7 @@ namespace aConverter
             if (bDownloading)
                 return;
 
-            int nCount = listViewDownload.Items.Count;
-            if (nCount <= 0)
+            if (listViewDownload.Items.Count <= 0)
                 return;
 
             bDownloading = true;
@@ -306,8 +301,7 @@ namespace aConverter
 
             XmlElement myRoot = myDoc.DocumentElement;
 
-            DirectoryInfo dirInfos = new DirectoryInfo(TextboxTargetPath.Text);
-            if (!dirInfos.Exists)
+            if (!new DirectoryInfo(TextboxTargetPath.Text).Exists)
             {
                 XmlNode myMsg = myRoot.SelectSingleNode("/aConverter/Messages/@TXT_INVALID_PATH");
                 wndMessage msg = new wndMessage(myMsg.Value);
@@ -508,8 +502,7 @@ namespace aConverter
             if ((listViewDownload.SelectedIndex < 0) || (listViewDownload.SelectedIndex >= listViewDownload.Items.Count))
                 return;
 
-            int nCount = listViewDownload.Items.Count;
-            if (nCount == 0)
+            if (listViewDownload.Items.Count == 0)
                 return;
 
             int nIndex = listViewDownload.SelectedIndex;
@@ -527,8 +520,7 @@ namespace aConverter
             if ((listViewDownload.SelectedIndex < 0) || (listViewDownload.SelectedIndex >= listViewDownload.Items.Count))
                 return;
 
-            int nCount = listViewDownload.Items.Count;
-            if (nCount == 0)
+            if (listViewDownload.Items.Count == 0)
                 return;
 
             int nIndex = listViewDownload.SelectedIndex;
@@ -574,8 +566,7 @@ namespace aConverter
             if ((listViewDownload.SelectedIndex < 0) || (listViewDownload.SelectedIndex >= listViewDownload.Items.Count))
                 return;
 
-            int nCount = listViewDownload.Items.Count;
-            if (nCount == 0)
+            if (listViewDownload.Items.Count == 0)
                 return;
 
             int nIndex = listViewDownload.SelectedIndex;
@@ -596,8 +587,7 @@ namespace aConverter
 
         private void menuDeleteAll_Click(object sender, RoutedEventArgs e)
         {
-            int nCount = listViewDownload.Items.Count;
-            if (nCount == 0)
+            if (listViewDownload.Items.Count == 0)
                 return;
 
             // A running transfer is cancelled before the list is cleared; the client of a finished
