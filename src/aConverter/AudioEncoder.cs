@@ -14,7 +14,7 @@ namespace aConverter
         /// <summary>
         /// Holds the control passed to the most recent Add call. Each new job replaces it.
         /// </summary>
-        private ctrlConvertAudio mainWindow;
+        private ctrlConvertAudio ucConvertAudio;
 
         private HDX4MediaConverter2.CHDX4MediaConverterImpl oAudioEncoder;
 
@@ -127,7 +127,7 @@ namespace aConverter
         public void AddAudioFile(ctrlConvertAudio ctrl, string inputfile, string filename, string outputpath, string fileextension, 
             string profilestring, string metatitle, string metaartist, string metaalbum, string metacomment)
         {
-            this.mainWindow = ctrl;
+            this.ucConvertAudio = ctrl;
             // outputpath is joined without a separator, so it must end with a backslash. If
             // "song.mp3" exists, the loop tries "song 1.mp3", "song 2.mp3" and so on until a name
             // is free. Existence is checked when the job is queued, not when it runs, so the
@@ -143,8 +143,8 @@ namespace aConverter
                 fiOutput = new FileInfo(sPath);
             }
 
-            HDX4MediaConverter2.CHDX4MediaConverterJobImpl oAudioEncoderJob1 = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
-            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).SetProfile(profilestring);
+            HDX4MediaConverter2.CHDX4MediaConverterJobImpl oAudioEncoderJob = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
+            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).SetProfile(profilestring);
 
             FileInfo fiInput = new FileInfo(inputfile);
             string sInputExt = fiInput.Extension;
@@ -154,56 +154,56 @@ namespace aConverter
             // from zero. Non-numeric text throws FormatException from here.
             if (sInputExt.Contains("cda"))
             {
-                string sTemp = inputfile;
-                sTemp = sTemp.Remove(0, sTemp.LastIndexOf("Track") + 5);
-                sTemp = sTemp.Remove(sTemp.LastIndexOf("."));
-                int iTrack = Convert.ToInt32(sTemp, 10);
+                string sTrackNo = inputfile;
+                sTrackNo = sTrackNo.Remove(0, sTrackNo.LastIndexOf("Track") + 5);
+                sTrackNo = sTrackNo.Remove(sTrackNo.LastIndexOf("."));
+                int iTrack = Convert.ToInt32(sTrackNo, 10);
                 
                 // Ringtones (.m4r) are cut from 0 to 30 seconds. Every other format passes -1.0 as
                 // the stop value instead.
                 if (fileextension.Contains("m4r"))
                 {
-                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).CreateAudioCDJob(sPath, inputfile, iTrack-1, 0.0, 30.0);
+                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).CreateAudioCDJob(sPath, inputfile, iTrack-1, 0.0, 30.0);
                 }
                 else
                 {
-                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).CreateAudioCDJob(sPath, inputfile, iTrack-1, 0.0, -1.0);
+                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).CreateAudioCDJob(sPath, inputfile, iTrack-1, 0.0, -1.0);
                 }
             }
             else
             {
                 if (fileextension.Contains("m4r"))
                 {
-                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).CreateFileJob(sPath, inputfile, 0.0, 30.0);
+                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).CreateFileJob(sPath, inputfile, 0.0, 30.0);
                 }
                 else
                 {
-                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).CreateFileJob(sPath, inputfile, 0.0, -1.0);
+                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).CreateFileJob(sPath, inputfile, 0.0, -1.0);
                 }
             }
 
-            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).ClearMetaInfo();
+            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).ClearMetaInfo();
             
             // A null tag is skipped, but an empty string is still added as a tag.
             if (metatitle != null)
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).AddMetaInfo("title", metatitle);
+                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddMetaInfo("title", metatitle);
             
             if (metaartist != null)
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).AddMetaInfo("artist", metaartist);
+                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddMetaInfo("artist", metaartist);
             
             if (metaalbum != null)
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).AddMetaInfo("album", metaalbum);
+                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddMetaInfo("album", metaalbum);
             
             if (metacomment != null)                
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).AddMetaInfo("comment", metacomment);
+                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddMetaInfo("comment", metacomment);
             
-            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).AddAudioStream(0, 0);
+            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddAudioStream(0, 0);
             this.sCurrentOutputFile = sPath;
 
             // If AddJob throws, the file is not queued and the next Run reports an error.
             try
             {
-                ((HDX4MediaConverter2.IHDX4MediaConverter)oAudioEncoder).AddJob(oAudioEncoderJob1);
+                ((HDX4MediaConverter2.IHDX4MediaConverter)oAudioEncoder).AddJob(oAudioEncoderJob);
                 queuedOutputFiles.Add(sPath);
             }
             catch
@@ -215,7 +215,7 @@ namespace aConverter
         public void AddAudioDVD(ctrlConvertAudio ctrl, string inputpath, int title, string outputpath, double start, double stop, int langIndex, 
             int subpicIndex, string filename, string fileextension, string profilestring, double cutstart, double cutstop)
         {
-            this.mainWindow = ctrl;
+            this.ucConvertAudio = ctrl;
 
             string sPath = outputpath + filename + "." + fileextension;
             FileInfo fiOutput = new FileInfo(sPath);
@@ -228,8 +228,8 @@ namespace aConverter
                 fiOutput = new FileInfo(sPath);
             }
 
-            HDX4MediaConverter2.CHDX4MediaConverterJobImpl oAudioEncoderJob1 = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
-            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).SetProfile(profilestring);
+            HDX4MediaConverter2.CHDX4MediaConverterJobImpl oAudioEncoderJob = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
+            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).SetProfile(profilestring);
 
             double newStart = start;
             double newStop = stop;
@@ -251,25 +251,25 @@ namespace aConverter
                 newStop = newStart + 30.0;
             }
 
-            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).CreateDVDJob(sPath, inputpath, title, newStart, newStop);
+            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).CreateDVDJob(sPath, inputpath, title, newStart, newStop);
 
 
 
             // A negative index adds no audio or subpicture stream.
             if (langIndex >= 0)
             {
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).AddAudioStream(langIndex, 0);
+                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddAudioStream(langIndex, 0);
             }
 
             if (subpicIndex >= 0)
             {
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob1).AddSubpictureStream(subpicIndex, 0);
+                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddSubpictureStream(subpicIndex, 0);
             }
             this.sCurrentOutputFile = sPath;
 
             try
             {
-                ((HDX4MediaConverter2.IHDX4MediaConverter)oAudioEncoder).AddJob(oAudioEncoderJob1);
+                ((HDX4MediaConverter2.IHDX4MediaConverter)oAudioEncoder).AddJob(oAudioEncoderJob);
                 queuedOutputFiles.Add(sPath);
             }
             catch
@@ -324,12 +324,12 @@ namespace aConverter
         // The converter reports from its own thread; the control is called on its Dispatcher.
         private void OnAudioEncoderProgress(int iProgressValue)
         {
-            mainWindow.Dispatcher.BeginInvoke(new Action(delegate { mainWindow.OnConvertProgress(iProgressValue, sCurrentOutputFile); }));
+            ucConvertAudio.Dispatcher.BeginInvoke(new Action(delegate { ucConvertAudio.OnConvertProgress(iProgressValue, sCurrentOutputFile); }));
         }
 
         private void OnAudioEncoderStop()
         {
-            mainWindow.Dispatcher.BeginInvoke(new Action(mainWindow.OnConvertStop));
+            ucConvertAudio.Dispatcher.BeginInvoke(new Action(ucConvertAudio.OnConvertStop));
         }
     }
 }
