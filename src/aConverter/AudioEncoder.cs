@@ -144,7 +144,7 @@ namespace aConverter
             }
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl oAudioEncoderJob = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
-            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).SetProfile(profilestring);
+            oAudioEncoderJob.SetProfile(profilestring);
 
             FileInfo fiInput = new FileInfo(inputfile);
             string sInputExt = fiInput.Extension;
@@ -163,47 +163,47 @@ namespace aConverter
                 // the stop value instead.
                 if (fileextension.Contains("m4r"))
                 {
-                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).CreateAudioCDJob(sPath, inputfile, iTrack-1, 0.0, 30.0);
+                    oAudioEncoderJob.CreateAudioCDJob(sPath, inputfile, iTrack-1, 0.0, 30.0);
                 }
                 else
                 {
-                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).CreateAudioCDJob(sPath, inputfile, iTrack-1, 0.0, -1.0);
+                    oAudioEncoderJob.CreateAudioCDJob(sPath, inputfile, iTrack-1, 0.0, -1.0);
                 }
             }
             else
             {
                 if (fileextension.Contains("m4r"))
                 {
-                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).CreateFileJob(sPath, inputfile, 0.0, 30.0);
+                    oAudioEncoderJob.CreateFileJob(sPath, inputfile, 0.0, 30.0);
                 }
                 else
                 {
-                    ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).CreateFileJob(sPath, inputfile, 0.0, -1.0);
+                    oAudioEncoderJob.CreateFileJob(sPath, inputfile, 0.0, -1.0);
                 }
             }
 
-            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).ClearMetaInfo();
+            oAudioEncoderJob.ClearMetaInfo();
             
             // A null tag is skipped, but an empty string is still added as a tag.
             if (metatitle != null)
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddMetaInfo("title", metatitle);
+                oAudioEncoderJob.AddMetaInfo("title", metatitle);
             
             if (metaartist != null)
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddMetaInfo("artist", metaartist);
+                oAudioEncoderJob.AddMetaInfo("artist", metaartist);
             
             if (metaalbum != null)
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddMetaInfo("album", metaalbum);
+                oAudioEncoderJob.AddMetaInfo("album", metaalbum);
             
             if (metacomment != null)                
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddMetaInfo("comment", metacomment);
+                oAudioEncoderJob.AddMetaInfo("comment", metacomment);
             
-            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddAudioStream(0, 0);
+            oAudioEncoderJob.AddAudioStream(0, 0);
             this.sCurrentOutputFile = sPath;
 
             // If AddJob throws, the file is not queued and the next Run reports an error.
             try
             {
-                ((HDX4MediaConverter2.IHDX4MediaConverter)oAudioEncoder).AddJob(oAudioEncoderJob);
+                oAudioEncoder.AddJob(oAudioEncoderJob);
                 queuedOutputFiles.Add(sPath);
             }
             catch
@@ -229,7 +229,7 @@ namespace aConverter
             }
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl oAudioEncoderJob = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
-            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).SetProfile(profilestring);
+            oAudioEncoderJob.SetProfile(profilestring);
 
             double newStart = start;
             double newStop = stop;
@@ -251,25 +251,25 @@ namespace aConverter
                 newStop = newStart + 30.0;
             }
 
-            ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).CreateDVDJob(sPath, inputpath, title, newStart, newStop);
+            oAudioEncoderJob.CreateDVDJob(sPath, inputpath, title, newStart, newStop);
 
 
 
             // A negative index adds no audio or subpicture stream.
             if (langIndex >= 0)
             {
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddAudioStream(langIndex, 0);
+                oAudioEncoderJob.AddAudioStream(langIndex, 0);
             }
 
             if (subpicIndex >= 0)
             {
-                ((HDX4MediaConverter2.IHDX4MediaConverterJob)oAudioEncoderJob).AddSubpictureStream(subpicIndex, 0);
+                oAudioEncoderJob.AddSubpictureStream(subpicIndex, 0);
             }
             this.sCurrentOutputFile = sPath;
 
             try
             {
-                ((HDX4MediaConverter2.IHDX4MediaConverter)oAudioEncoder).AddJob(oAudioEncoderJob);
+                oAudioEncoder.AddJob(oAudioEncoderJob);
                 queuedOutputFiles.Add(sPath);
             }
             catch
@@ -290,7 +290,7 @@ namespace aConverter
             queuedOutputFiles.Clear();
             try
             {
-                ((HDX4MediaConverter2.IHDX4MediaConverter)oAudioEncoder).EncRun();
+                oAudioEncoder.EncRun();
             }
             catch
             {
@@ -304,7 +304,7 @@ namespace aConverter
             this.bAbortConvert = true;
             try
             {
-                ((HDX4MediaConverter2.IHDX4MediaConverter)oAudioEncoder).EncStop();
+                oAudioEncoder.EncStop();
             }
             catch
             {
