@@ -175,8 +175,7 @@ namespace aConverter
             // here.
             if ( ! m_drive.Open( sInputPath[0] ) )
             {
-                Exception exception = new Exception("CD Drive not ready");
-                throw exception;
+                throw new Exception("CD Drive not ready");
             }
 
             string sQuery;
@@ -187,8 +186,7 @@ namespace aConverter
             }
             catch ( Exception exc )
             {
-                Exception exception = new Exception("CD Drive not ready\n" + exc.Message);
-                throw exception;
+                throw new Exception("CD Drive not ready\n" + exc.Message);
             }
 
             QueryResult      queryResult;
@@ -201,8 +199,7 @@ namespace aConverter
             }
             catch ( Exception exc )
             {
-                Exception excCopy = new Exception("Query unsuccessful\n" + exc.Message);
-                throw excCopy;
+                throw new Exception("Query unsuccessful\n" + exc.Message);
             }
             // These are CDDB reply codes. 210 and 211 mean several or inexact matches, so the user
             // picks one. 200 is a single exact match.
@@ -219,13 +216,11 @@ namespace aConverter
             {
                 if(sResult == "202")
                 {
-                    Exception exception = new Exception("No match found" + "\n" + "Error Code: " + sResult);
-                    throw exception;
+                    throw new Exception("No match found" + "\n" + "Error Code: " + sResult);
                 }
                 else
                 {
-                    Exception exception = new Exception("Query unsuccessful" + "\n" + "Error Code: " + sResult);
-                    throw exception;
+                    throw new Exception("Query unsuccessful" + "\n" + "Error Code: " + sResult);
                 }
             }
 
@@ -234,8 +229,7 @@ namespace aConverter
             // A successful read answers 210. Any other code ends the lookup with an exception.
             if(sResult != "210")
             {
-                Exception exception = new Exception("Could not retrieve CD info" + "\n" + "Error Code: " + sResult);
-                throw exception;
+                throw new Exception("Could not retrieve CD info" + "\n" + "Error Code: " + sResult);
             }
 
             return cdEntry;
