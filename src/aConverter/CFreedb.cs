@@ -141,14 +141,14 @@ namespace aConverter
 		    m_sYear   = m_cdEntry.Year;
 		    // The track number is one-based: index 0 gives "1".
 		    m_sTrackNo = ( nTrackIndex + 1 ).ToString();
-		    String m_sCurrentTitle = m_cdEntry.Tracks[nTrackIndex].Title.Replace('\\', ' ');
+		    String sCurrentTitle = m_cdEntry.Tracks[nTrackIndex].Title.Replace('\\', ' ');
 
             for (int i = 0; i < m_cInvalidCharacters.Length; i++)
             {
-		        m_sCurrentTitle = m_sCurrentTitle.Replace(m_cInvalidCharacters[i], ' ');
+		        sCurrentTitle = sCurrentTitle.Replace(m_cInvalidCharacters[i], ' ');
             }
 
-		    g_sTitle = m_sCurrentTitle;
+		    g_sTitle = sCurrentTitle;
 
 		    return true;
 	    }
