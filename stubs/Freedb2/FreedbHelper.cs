@@ -199,8 +199,8 @@ namespace Freedb2
             foreach (Match tag in Regex.Matches(reply, @"<(img|media:content|media:thumbnail)\b[^>]*>", RegexOptions.IgnoreCase))
             {
                 Dictionary<string, string> attributes = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-                foreach (Match a in Regex.Matches(tag.Value, @"([\w:]+)\s*=\s*(?:""([^""]*)""|'([^']*)')"))
-                    attributes[a.Groups[1].Value] = WebUtility.HtmlDecode(a.Groups[2].Value + a.Groups[3].Value);
+                foreach (Match attribute in Regex.Matches(tag.Value, @"([\w:]+)\s*=\s*(?:""([^""]*)""|'([^']*)')"))
+                    attributes[attribute.Groups[1].Value] = WebUtility.HtmlDecode(attribute.Groups[2].Value + attribute.Groups[3].Value);
                 string link;
                 if (!attributes.TryGetValue("src", out link) && !attributes.TryGetValue("url", out link))
                     continue;
