@@ -39,15 +39,15 @@ namespace aConverter
             // The path is joined by plain concatenation, so outputpath must end with a separator.
             // For example, "C:\out\" + "clip" + "mp4" gives "C:\out\clip.mp4".
             string outputfile = outputpath + filename + "." + fileextension;
-            FileInfo dummy = new FileInfo(outputfile);
+            FileInfo fiOutput = new FileInfo(outputfile);
             int nFileNr = 0;
             // Counts up until a free name is found: "clip.mp4", then "clip 1.mp4", "clip 2.mp4"
             // and so on. Files on disk and the outputs of jobs queued for the same run are taken.
-            while (dummy.Exists || queuedOutputFiles.Contains(outputfile))
+            while (fiOutput.Exists || queuedOutputFiles.Contains(outputfile))
             {
                 nFileNr++;
                 outputfile = outputpath + filename + " " + nFileNr + "." + fileextension;
-                dummy = new FileInfo(outputfile);
+                fiOutput = new FileInfo(outputfile);
             }
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl job = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
@@ -84,13 +84,13 @@ namespace aConverter
             this.mainWindow = ctrl;
 
             string outputfile = outputpath + filename + "." + fileextension;
-            FileInfo dummy = new FileInfo(outputfile);
+            FileInfo fiOutput = new FileInfo(outputfile);
             int nFileNr = 0;
-            while (dummy.Exists || queuedOutputFiles.Contains(outputfile))
+            while (fiOutput.Exists || queuedOutputFiles.Contains(outputfile))
             {
                 nFileNr++;
                 outputfile = outputpath + filename + " " + nFileNr + "." + fileextension;
-                dummy = new FileInfo(outputfile);
+                fiOutput = new FileInfo(outputfile);
             }
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl job = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
