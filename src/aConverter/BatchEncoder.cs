@@ -52,15 +52,15 @@ namespace aConverter
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl job = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
             job.SetProfile(profilestring);
-            double st = 0.0;
-            double spt = -1.0; // stop == -1.0, mean stop at the end of the source file
+            double dStart = 0.0;
+            double dStop = -1.0; // stop == -1.0, mean stop at the end of the source file
             // The cut range is used only when stop is positive and later than start. Otherwise the
             // whole file is converted (0 to -1). For example, cut 10..5 is ignored.
             if (cutstop > 0.0 && (cutstop - cutstart) > 0.0)
             {
-                st = cutstart; spt = cutstop;
+                dStart = cutstart; dStop = cutstop;
             }
-            job.CreateFileJob(outputfile, inputfile, st, spt);
+            job.CreateFileJob(outputfile, inputfile, dStart, dStop);
             job.AddVideoStream(0, 0);
             job.AddAudioStream(0, 0);
             this.sCurrentOutputFile = outputfile;
@@ -95,13 +95,13 @@ namespace aConverter
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl job = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
             job.SetProfile(profilestring);
-            double st = start;
-            double spt = stop;
+            double dStart = start;
+            double dStop = stop;
             if (cutstop > 0.0 && (cutstop - cutstart) > 0.0)
             {
-                st = cutstart; spt = cutstop;
+                dStart = cutstart; dStop = cutstop;
             }
-            job.CreateDVDJob(outputfile, inputpath, title, st, spt);
+            job.CreateDVDJob(outputfile, inputpath, title, dStart, dStop);
             job.AddVideoStream(0, 0);
             // A negative index means no stream of that kind is added.
             if (langIndex >= 0)
