@@ -186,7 +186,7 @@ namespace aConverter
                 oBatchEncoder.OnEncStop += OnBatchEncoderStop;
                 oBatchEncoder.OnEncError += OnBatchEncoderError;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 try
                 {
