@@ -15,13 +15,13 @@ namespace aConverter
         {
             // The main window must be a Window1, because the colors below are copied from its
             // color rectangles.
-            Window1 Parent = Application.Current.MainWindow as Window1;
+            Window1 mainWindow = Application.Current.MainWindow as Window1;
             InitializeComponent();
 
             // take over the colors of the main window
-            colorRect_Background.Fill = Parent.colorRect_Background.Fill;
-            colorRect_Foreground.Fill = Parent.colorRect_Foreground.Fill;
-            colorRect_Text.Fill = Parent.colorRect_Text.Fill;
+            colorRect_Background.Fill = mainWindow.colorRect_Background.Fill;
+            colorRect_Foreground.Fill = mainWindow.colorRect_Foreground.Fill;
+            colorRect_Text.Fill = mainWindow.colorRect_Text.Fill;
 
             if ( videoitem.CoverLink != null && videoitem.CoverLink.Length > 0 )
             {
