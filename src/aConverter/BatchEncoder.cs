@@ -39,28 +39,28 @@ namespace aConverter
             // The path is joined by plain concatenation, so outputpath must end with a separator.
             // For example, "C:\out\" + "clip" + "mp4" gives "C:\out\clip.mp4".
             string outputfile = outputpath + filename + "." + fileextension;
-            FileInfo dummy = new FileInfo(outputfile);
+            FileInfo fiOutput = new FileInfo(outputfile);
             int nFileNr = 0;
             // Counts up until a free name is found: "clip.mp4", then "clip 1.mp4", "clip 2.mp4"
             // and so on. Files on disk and the outputs of jobs queued for the same run are taken.
-            while (dummy.Exists || queuedOutputFiles.Contains(outputfile))
+            while (fiOutput.Exists || queuedOutputFiles.Contains(outputfile))
             {
                 nFileNr++;
                 outputfile = outputpath + filename + " " + nFileNr + "." + fileextension;
-                dummy = new FileInfo(outputfile);
+                fiOutput = new FileInfo(outputfile);
             }
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl job = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
             job.SetProfile(profilestring);
-            double st = 0.0;
-            double spt = -1.0; // stop == -1.0, mean stop at the end of the source file
+            double dStart = 0.0;
+            double dStop = -1.0; // stop == -1.0, mean stop at the end of the source file
             // The cut range is used only when stop is positive and later than start. Otherwise the
             // whole file is converted (0 to -1). For example, cut 10..5 is ignored.
             if (cutstop > 0.0 && (cutstop - cutstart) > 0.0)
             {
-                st = cutstart; spt = cutstop;
+                dStart = cutstart; dStop = cutstop;
             }
-            job.CreateFileJob(outputfile, inputfile, st, spt);
+            job.CreateFileJob(outputfile, inputfile, dStart, dStop);
             job.AddVideoStream(0, 0);
             job.AddAudioStream(0, 0);
             this.sCurrentOutputFile = outputfile;
@@ -84,24 +84,24 @@ namespace aConverter
             this.mainWindow = ctrl;
 
             string outputfile = outputpath + filename + "." + fileextension;
-            FileInfo dummy = new FileInfo(outputfile);
+            FileInfo fiOutput = new FileInfo(outputfile);
             int nFileNr = 0;
-            while (dummy.Exists || queuedOutputFiles.Contains(outputfile))
+            while (fiOutput.Exists || queuedOutputFiles.Contains(outputfile))
             {
                 nFileNr++;
                 outputfile = outputpath + filename + " " + nFileNr + "." + fileextension;
-                dummy = new FileInfo(outputfile);
+                fiOutput = new FileInfo(outputfile);
             }
 
             HDX4MediaConverter2.CHDX4MediaConverterJobImpl job = new HDX4MediaConverter2.CHDX4MediaConverterJobImplClass();
             job.SetProfile(profilestring);
-            double st = start;
-            double spt = stop;
+            double dStart = start;
+            double dStop = stop;
             if (cutstop > 0.0 && (cutstop - cutstart) > 0.0)
             {
-                st = cutstart; spt = cutstop;
+                dStart = cutstart; dStop = cutstop;
             }
-            job.CreateDVDJob(outputfile, inputpath, title, st, spt);
+            job.CreateDVDJob(outputfile, inputpath, title, dStart, dStop);
             job.AddVideoStream(0, 0);
             // A negative index means no stream of that kind is added.
             if (langIndex >= 0)
@@ -186,7 +186,7 @@ namespace aConverter
                 oBatchEncoder.OnEncStop += OnBatchEncoderStop;
                 oBatchEncoder.OnEncError += OnBatchEncoderError;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 try
                 {
