@@ -182,8 +182,7 @@ namespace Ralbevel.Common
 
         public string[] GetRegistyMultiString(string section, string key, string[] defaultValue = null)
         {
-            string[] value = GetRegistyValue(section, key, RegistryValueKind.MultiString, defaultValue) as string[];
-            return value;
+            return GetRegistyValue(section, key, RegistryValueKind.MultiString, defaultValue) as string[];
         }
 
         public bool ExistsInRegistyMultiString(string section, string key, string value)
@@ -195,8 +194,7 @@ namespace Ralbevel.Common
             }
 
             Array.Sort<string>(currentValue);
-            int index = Array.BinarySearch<string>(currentValue, value);
-            if (index >= 0)
+            if (Array.BinarySearch<string>(currentValue, value) >= 0)
             {
                 return true;
             }
@@ -229,8 +227,7 @@ namespace Ralbevel.Common
 
         public string GetRegistyString(string section, string key, string defaultValue = null)
         {
-            string value = GetRegistyValue(section, key, RegistryValueKind.String, defaultValue) as string;
-            return value;
+            return GetRegistyValue(section, key, RegistryValueKind.String, defaultValue) as string;
         }
 
         public void SetRegistyString(string section, string key, string value)
