@@ -27,11 +27,11 @@ namespace aConverter
             imgLogo.Source = mainWindow.imgMainLogo.Source;
             // If the assembly lacks the attribute, GetCustomAttribute returns null and the
             // property access throws. The trademark text also serves as the link target.
-            System.Reflection.AssemblyTrademarkAttribute ErrorHandler = (System.Reflection.AssemblyTrademarkAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyTrademarkAttribute));
-            txtLink.Text = ErrorHandler.Trademark;
+            System.Reflection.AssemblyTrademarkAttribute trademarkAttribute = (System.Reflection.AssemblyTrademarkAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyTrademarkAttribute));
+            txtLink.Text = trademarkAttribute.Trademark;
 
-            System.Reflection.AssemblyTitleAttribute ErrorHandler1 = (System.Reflection.AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyTitleAttribute));
-            txtProduct.Text = ErrorHandler1.Title;
+            System.Reflection.AssemblyTitleAttribute titleAttribute = (System.Reflection.AssemblyTitleAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyTitleAttribute));
+            txtProduct.Text = titleAttribute.Title;
 
             txtVersionNr.Text = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             // A version string from the main window, when set, overrides the assembly version.
@@ -41,8 +41,8 @@ namespace aConverter
             }
 
 
-            System.Reflection.AssemblyCopyrightAttribute ErrorHandlerz = (System.Reflection.AssemblyCopyrightAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyCopyrightAttribute));
-            txtCopyright.Text = ErrorHandlerz.Copyright;
+            System.Reflection.AssemblyCopyrightAttribute copyrightAttribute = (System.Reflection.AssemblyCopyrightAttribute)System.Attribute.GetCustomAttribute(System.Reflection.Assembly.GetExecutingAssembly(), typeof(System.Reflection.AssemblyCopyrightAttribute));
+            txtCopyright.Text = copyrightAttribute.Copyright;
         }
 
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
