@@ -20,19 +20,19 @@ namespace aConverter
         public wndUpdate(string sUpdateUrl, int nRemainingUpdateDays)
         {
             InitializeComponent();
-            Window1 w = Application.Current.MainWindow as Window1;
-            colorRect_Background.Fill = w.colorRect_Background.Fill;
-            colorRect_Foreground.Fill = w.colorRect_Foreground.Fill;
-            colorRect_Text.Fill = w.colorRect_Text.Fill;
+            Window1 mainWindow = Application.Current.MainWindow as Window1;
+            colorRect_Background.Fill = mainWindow.colorRect_Background.Fill;
+            colorRect_Foreground.Fill = mainWindow.colorRect_Foreground.Fill;
+            colorRect_Text.Fill = mainWindow.colorRect_Text.Fill;
 
             txtUpdateDays.Text = nRemainingUpdateDays.ToString();
 
             m_sUpdateUrl = sUpdateUrl;
-            string tPath1;
-            tPath1 = AppDomain.CurrentDomain.BaseDirectory;
-            tPath1 += "aConverter.xml";
+            string sConfigFile;
+            sConfigFile = AppDomain.CurrentDomain.BaseDirectory;
+            sConfigFile += "aConverter.xml";
             XmlDocument doc = new XmlDocument();
-            doc.Load(tPath1);
+            doc.Load(sConfigFile);
             XmlElement elementMain = doc.DocumentElement;
             XmlNode nodeValue = elementMain.SelectSingleNode("/aConverter/Update/@UPDATE_TXT_NEWUPDATE");
             txtUpdateInfo.Text = nodeValue.Value;
@@ -47,11 +47,11 @@ namespace aConverter
         {
             InitializeComponent();
             stackUpdateDays.Visibility = Visibility.Hidden;
-            string tPath1;
-            tPath1 = AppDomain.CurrentDomain.BaseDirectory;
-            tPath1 += "aConverter.xml";
+            string sConfigFile;
+            sConfigFile = AppDomain.CurrentDomain.BaseDirectory;
+            sConfigFile += "aConverter.xml";
             XmlDocument doc = new XmlDocument();
-            doc.Load(tPath1);
+            doc.Load(sConfigFile);
             XmlElement elementMain = doc.DocumentElement;
             XmlNode nodeValue = elementMain.SelectSingleNode("/aConverter/Update/@UPDATE_TXT_CONNECTING");
             txtUpdateInfo.Text = nodeValue.Value;
@@ -126,11 +126,11 @@ namespace aConverter
 
         private void btnDownload_Click(object sender, RoutedEventArgs e)
         {
-            string tPath1;
-            tPath1 = AppDomain.CurrentDomain.BaseDirectory;
-            tPath1 += "aConverter.xml";
+            string sConfigFile;
+            sConfigFile = AppDomain.CurrentDomain.BaseDirectory;
+            sConfigFile += "aConverter.xml";
             XmlDocument doc = new XmlDocument();
-            doc.Load(tPath1);
+            doc.Load(sConfigFile);
             XmlElement elementMain = doc.DocumentElement;
             XmlNode nodeValue = elementMain.SelectSingleNode("/aConverter/Update/@UPDATE_TXT_UPDATE");
             txtUpdateInfo.Text = nodeValue.Value;
