@@ -20,9 +20,9 @@ namespace RegistrySounds
 			sounds = new DataSet();
 		}
 
-		private string getRegKeyPath(string s)
+		private string getRegKeyPath(string soundType)
 		{
-			return hivePrefix + s + hiveSuffix;
+			return hivePrefix + soundType + hiveSuffix;
 		}
 
 		public void GetSystemSound()
