@@ -16,7 +16,7 @@ namespace aConverter
 	/// </summary>
 	public class BatchEncoder
 	{
-        private ctrlConvertVideo mainWindow;
+        private ctrlConvertVideo ucConvertVideo;
         HDX4MediaConverter2.CHDX4MediaConverterImpl oBatchEncoder;
         public bool bAbortConvert;
         public bool bErrorConvert;
@@ -34,7 +34,7 @@ namespace aConverter
         }
         public void AddVideoFile(ctrlConvertVideo ctrl, string inputfile, string filename, string outputpath, string fileextension, string profilestring, double cutstart, double cutstop)
         {
-            this.mainWindow = ctrl;
+            this.ucConvertVideo = ctrl;
 
             // The path is joined by plain concatenation, so outputpath must end with a separator.
             // For example, "C:\out\" + "clip" + "mp4" gives "C:\out\clip.mp4".
@@ -81,7 +81,7 @@ namespace aConverter
         /// </summary>
         public void AddVideoDVD(ctrlConvertVideo ctrl, string inputpath, int title, string outputpath, double start, double stop, int langIndex, int subpicIndex,  string filename, string fileextension, string profilestring, double cutstart, double cutstop)
         {
-            this.mainWindow = ctrl;
+            this.ucConvertVideo = ctrl;
 
             string outputfile = outputpath + filename + "." + fileextension;
             FileInfo fiOutput = new FileInfo(outputfile);
@@ -162,12 +162,12 @@ namespace aConverter
         // The converter reports from its own thread; the control is called on its Dispatcher.
         void OnBatchEncoderProgress(int iProgressValue)
         {
-            mainWindow.Dispatcher.BeginInvoke(new Action<Action>(InvokeMethod), new Action(delegate { mainWindow.OnConvertProgress(iProgressValue, sCurrentOutputFile); }));
+            ucConvertVideo.Dispatcher.BeginInvoke(new Action<Action>(InvokeMethod), new Action(delegate { ucConvertVideo.OnConvertProgress(iProgressValue, sCurrentOutputFile); }));
         }
 
         void OnBatchEncoderStop()
         {
-            mainWindow.Dispatcher.BeginInvoke(new Action<Action>(InvokeMethod), new Action(mainWindow.OnConvertStop));
+            ucConvertVideo.Dispatcher.BeginInvoke(new Action<Action>(InvokeMethod), new Action(ucConvertVideo.OnConvertStop));
         }
 
         void InvokeMethod(Action method)
